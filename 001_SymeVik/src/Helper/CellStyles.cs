@@ -1,0 +1,11 @@
+namespace SymeVik.Helper {
+    /// <summary>
+    /// BoldStyle is 0, so these values are separate choices and cannot be combined as bit flags.
+    /// </summary>
+    public enum CellStyles {
+        BoldStyle = 0,
+        NoneStyle = 0 + 1,
+        RightStyle = 0 + 2,
+        BoldAndRightStyle = 0 + 3
+    }
+}

@@ -1,0 +1,202 @@
+using SymeVik.Helper;
+using SymeVik.Languages;
+using SymeVik.Model;
+using SymeVik.Report;
+using Prism.Commands;
+using Prism.Mvvm;
+using ServiceStack.OrmLite;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Windows;
+
+namespace SymeVik.ViewModels
+{
+	public class DailyReportViewModel : BindableBase
+	{
+		public List<SymeVik.Model.Order> Items { get; set; }
+
+		public List<Employee> Users { get; set; }
+
+		public DateTime StartDate { get; set; }
+
+		public DateTime EndDate { get; set; }
+
+		public TotalReport TotalReport { get; set; }
+
+		public string CreateBy { get; set; }
+
+		public string Keywords { get; set; }
+
+		public SymeVik.Model.Order SelectedItem { get; set; }
+
+		public DailyReportViewModel()
+		{
+			DateTime now = DateTime.Now;
+			// Both dates start at today. LoadItems covers the whole of each day, so the first view
+			// lists today's completed orders.
+			this.StartDate = now;
+			this.EndDate = now;
+			this.LoadItems(this.StartDate, this.EndDate, "");
+			try
+			{
+				using (IDbConnection conn = App.dbFactory.Open())
+				{
+					this.Users = conn.Select<Employee>((Employee c) => c.StoreId == App.loginInfo.StoreId);
+				}
+			}
+			catch
+			{
+				this.Users = new List<Employee>();
+			}
+			// The "All" placeholder uses employee id 0 and is inserted at index 0.
+			this.Users.Insert(0, new Employee
+			{
+				FirstName = Language.All,
+				EmployeeId = 0
+			});
+		}
+
+		public DelegateCommand<object> SearchCommand
+		{
+			get
+			{
+				return this._SearchCommand ?? (this._SearchCommand = new DelegateCommand<object>(delegate(object x)
+				{
+					this.LoadItems(this.StartDate, this.EndDate, this.Keywords);
+				}));
+			}
+		}
+
+		public DelegateCommand<object> DeleteCommand
+		{
+			get
+			{
+				return this._DeleteCommand ?? (this._DeleteCommand = new DelegateCommand<object>(delegate(object x)
+				{
+					// Does nothing when no row is selected.
+					if (this.SelectedItem != null)
+					{
+						try
+						{
+							using (IDbConnection conn = App.dbFactory.Open())
+							{
+								conn.Delete<Contacts>((Contacts v) => v.ContactsId == this.SelectedItem.CustomerId);
+							}
+						}
+						catch (Exception e)
+						{
+							App.ToastMessage(e.Message, MessageType.Error);
+						}
+						// The row is removed from the local list even if the database call failed.
+						this.Items.Remove(this.SelectedItem);
+						this.SelectedItem = null;
+					}
+				}));
+			}
+		}
+
+		internal void LoadItems(DateTime startDate, DateTime endDate, string keywords = "")
+		{
+			try
+			{
+				DateTime fromDateTime = startDate.Date;
+				// Adds one day and cuts to midnight, so the end date is included in full. Together
+				// with the strict comparisons, an order at exactly midnight of the start day is
+				// left out.
+				DateTime toDateTime = endDate.AddDays(1.0).Date;
+				using (IDbConnection conn = App.dbFactory.Open())
+				{
+					SqlExpression<SymeVik.Model.Order> order = conn.From<SymeVik.Model.Order>().Where((SymeVik.Model.Order o) => o.CreateDate > fromDateTime && o.CreateDate < toDateTime && o.OrderStatus == OrderStatus.Completed).OrderByDescending((SymeVik.Model.Order m) => m.OrderId);
+					if (!string.IsNullOrWhiteSpace(keywords))
+					{
+						// The keyword is matched as a substring of the payment method or the
+						// customer, and is combined with the date and status filter.
+						order.And((SymeVik.Model.Order v) => v.Payby.Contains(keywords) || v.Customer.Contains(keywords));
+					}
+					this.Items = conn.LoadSelect<SymeVik.Model.Order>(order);
+				}
+				// Tax totals are keyed by tax name. A null name counts as an empty name, so
+				// unnamed taxes share one row.
+				Dictionary<string, decimal> taxAmounts = new Dictionary<string, decimal>();
+				decimal subtotal = 0m;
+				decimal discount = 0m;
+				decimal total = 0m;
+				foreach (SymeVik.Model.Order item in this.Items)
+				{
+					subtotal += item.Subtotal;
+					discount += item.Discount;
+					total += item.Total;
+					if (item.Taxes != null && item.Taxes.Any<OrderTax>())
+					{
+						foreach (OrderTax tax in item.Taxes)
+						{
+							string key = tax.Name ?? "";
+							if (taxAmounts.ContainsKey(key))
+							{
+								taxAmounts[key] += tax.Amount;
+							}
+							else
+							{
+								taxAmounts.Add(key, tax.Amount);
+							}
+						}
+					}
+				}
+				// Summary rows are appended after the orders in this order: subtotal, discount,
+				// one row per tax name in first-seen order, then total. RowTag.Total marks them
+				// apart from real orders.
+				this.Items.Add(new SymeVik.Model.Order
+				{
+					InvoiceNo = Language.Subtotal,
+					Total = subtotal,
+					Tag = RowTag.Total
+				});
+				this.Items.Add(new SymeVik.Model.Order
+				{
+					InvoiceNo = Language.Discount,
+					Total = discount,
+					Tag = RowTag.Total
+				});
+				foreach (KeyValuePair<string, decimal> keyValuePair in taxAmounts)
+				{
+					this.Items.Add(new SymeVik.Model.Order
+					{
+						InvoiceNo = keyValuePair.Key,
+						Total = keyValuePair.Value,
+						Tag = RowTag.Total
+					});
+				}
+				this.Items.Add(new SymeVik.Model.Order
+				{
+					InvoiceNo = Language.Total,
+					Total = total,
+					Tag = RowTag.Total
+				});
+			}
+			catch (Exception e)
+			{
+				// Errors are only logged. Items then keeps its earlier contents and is raised
+				// anyway.
+				LogHelper.WriteLog(base.GetType(), e);
+			}
+			base.RaisePropertyChanged("Items");
+		}
+
+		private void ResetTotal(List<SymeVik.Model.Order> items)
+		{
+			this.TotalReport = new TotalReport();
+			this.TotalReport.Subtotal = items.Sum((SymeVik.Model.Order i) => i.Subtotal);
+			this.TotalReport.Discount = items.Sum((SymeVik.Model.Order i) => i.Discount);
+			this.TotalReport.Tax = items.Sum((SymeVik.Model.Order i) => i.Tax);
+			this.TotalReport.Total = items.Sum((SymeVik.Model.Order i) => i.Total);
+			this.TotalReport.Due = items.Sum((SymeVik.Model.Order i) => i.DueAmount);
+			this.TotalReport.PaidAmount = items.Sum((SymeVik.Model.Order i) => i.PaidAmount);
+		}
+
+		private DelegateCommand<object> _SearchCommand;
+
+		private DelegateCommand<object> _DeleteCommand;
+	}
+}

@@ -1,0 +1,45 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using SymeVik.ViewModels;
+using SymeVik.Languages;
+using SymeVik.Model;
+
+namespace SymeVik.Views
+{
+    /// <summary>
+    /// Interaction logic for TerminalCreate.xaml
+    /// </summary>
+    public partial class TerminalCreate : Page
+    {
+        /// <summary>
+        /// Set only when an id above zero is passed; stays null for a new terminal.
+        /// </summary>
+        TerminalCreateViewModel _vm;
+        public TerminalCreate(int id = 0)
+        {
+            InitializeComponent();
+
+            if (id > 0)
+            {
+                // The view model comes from Page.DataContext in the XAML, so it exists only after
+                // InitializeComponent.
+                _vm = DataContext as TerminalCreateViewModel;
+                _vm.LoadItem(id);
+            }
+        }
+
+        private void btnList_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            App.LoadPage(new Store(), Language.Store);
+        }
+
+        /// <summary>
+        /// Marking the event handled stops the window bouncing at the scroll end.
+        /// </summary>
+        private void ScrollViewer_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
+        {
+            e.Handled = true;
+        }
+    }
+}
