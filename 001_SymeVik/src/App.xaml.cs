@@ -8,11 +8,9 @@ using SymeVik.Model;
 using SymeVik.Properties;
 using SymeVik.Views;
 using Prism.Ioc;
-using Prism.Modularity;
 using Prism.Mvvm;
 using Prism.Unity;
 using ServiceStack.OrmLite;
-using ServiceStack.OrmLite.Sqlite.Windows;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,7 +66,7 @@ namespace SymeVik
                 Application.Current.Shutdown();
             }
 
-            // Subscribers run synchronously on the UI dispatcher, whatever thread publishes.
+            // [HandleOnUIThread] handlers run synchronously on the UI dispatcher, whatever thread publishes.
             messageBus = new MessageBus(action => Dispatcher.Invoke(DispatcherPriority.Normal, action));
 
             _appDataPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SoftwareName);

@@ -81,16 +81,16 @@ namespace SymeVik.Helper
                 if (store == null)
                 {
                     store = new Store();
-                    // Insert with selectIdentity false, which is also passed on the terminal
-                    // insert below, still gives the id used as the new key.
-                    store.StoreId = Convert.ToInt32(db.Insert<Store>(store, false));
+                    // Insert with selectIdentity true, as on the terminal insert below, gives the
+                    // id used as the new key.
+                    store.StoreId = Convert.ToInt32(db.Insert<Store>(store, true));
                 }
 
                 var terminal = db.Single<Terminal>(t => t.StoreId == store.StoreId);
                 if (terminal == null)
                 {
                     terminal = new Terminal { StoreId = store.StoreId, Name = "Terminal1" };
-                    terminal.TerminalId = Convert.ToInt32(db.Insert<Terminal>(terminal, false));
+                    terminal.TerminalId = Convert.ToInt32(db.Insert<Terminal>(terminal, true));
                 }
 
                 // Looked up by username across all stores, so one admin account is shared whatever

@@ -6,6 +6,8 @@ using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using SymeVik.Model;
+using DocumentFormat.OpenXml;
+using Alignment = DocumentFormat.OpenXml.Spreadsheet.Alignment;
 
 namespace SymeVik.Helper
 {

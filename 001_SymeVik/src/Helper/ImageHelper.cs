@@ -27,8 +27,9 @@ namespace SymeVik.Helper
         /// <param name="newHeight">Desired height after resize. Roportinally applied.</param>
         /// <param name="ext">Output extention of the resize image. .bmp, .jpg, .png</param>
         /// <param name="crop">If true then crop image in center of the image.</param>
+        /// <param name="folder">False keeps the whole picture uncropped whatever crop says (ItemCreate: the full-size picture false, its square thumbnail true).</param>
         /// <returns></returns>
-        internal static string ResizeImage(string inputName, string outPath, int newWidth=1024, int newHeight = 768, string ext = ".jpg", bool crop = true)
+        internal static string ResizeImage(string inputName, string outPath, int newWidth=1024, int newHeight = 768, string ext = ".jpg", bool crop = true, bool folder = true)
         {
             // Sizes are capped at 1024x768. A width of zero or less skips resizing, and the image
             // is only re-encoded.
@@ -63,7 +64,7 @@ namespace SymeVik.Helper
                             factory.Resize(layerProportional);
                             // The first pass scales proportionally. The crop pass then cuts it to
                             // exactly newWidth x newHeight around the centre.
-                            if (crop)
+                            if (crop && folder)
                             {
                                 // Resize again with those dimensions.
                                 layerProportional = new ResizeLayer(imageSize, ResizeMode.Crop);

@@ -102,7 +102,7 @@ namespace SymeVik.Helper
         /// <param name="page">DataGrid所在的页面,主要用于获得需打印的样式</param>
         /// <returns>返回一个复制的DataGrid,但无打印的样式</returns>
         public DataGrid GetDataGridWithOutPagination(DataGrid grid, IEnumerable itemsSource,
-            List<string> headerNames, List<bool> columnVisibilities, List<CellStyles> cellStyles, Page page)
+            List<string> headerNames = null, List<bool> columnVisibilities = null, List<CellStyles> cellStyles = null, Page page = null)
         {
             // Copies only the columns, with optional per-column overrides. The copy is never
             // placed in a window, so its layout stays unmeasured.
@@ -304,7 +304,7 @@ namespace SymeVik.Helper
             int headerRowCount = 2,
             string dateGridStyleName = "PrintDataGridStyle",
             DataGridPrintStyleType styleType = DataGridPrintStyleType.SystemStyle,
-            DataGridPrintWidthType widthType = DataGridPrintWidthType.Auto, bool headerOnFirstPage = true)
+            DataGridPrintWidthType widthType = DataGridPrintWidthType.Auto, bool headerOnFirstPage = true, int copies = 1)
         {
             // A4 size in pixels, 793 × 1122, which gives a usable area of 733 × 1062 after the 30
             // px margins.
@@ -431,7 +431,10 @@ namespace SymeVik.Helper
                 index++;
             }
 
-            PrintFixedDocument(document);
+            // The preview opens with `copies` as its number of copies.
+            var dialog = new PrintWindow(document);
+            dialog.copiesNumberPicker.Text = copies.ToString();
+            dialog.ShowDialog();
         }
 
         /// <summary>

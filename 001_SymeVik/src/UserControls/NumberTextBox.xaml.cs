@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SymeVik.Model;
+using InputType = SymeVik.Model.InputType;
 
 namespace SymeVik.UserControls
 {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Data;
+using Store = SymeVik.Model.Store;
 
 namespace SymeVik.ViewModels
 {

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Windows;
 using System.Data;
 using System.Collections.ObjectModel;
+using Store = SymeVik.Model.Store;
 
 namespace SymeVik.ViewModels
 {
@@ -60,7 +61,7 @@ namespace SymeVik.ViewModels
 
                     // Left is the Yes button. Any other result, including closing the window,
                     // cancels the delete.
-                    if (mw.WindowResultButton != MessageWindow.ButtonResults.Left)
+                    if (mw.WindowResultButton != MessageWindow.WindowResult.Left)
                     {
                         return;
                     }

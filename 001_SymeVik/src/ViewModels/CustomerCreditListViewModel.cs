@@ -5,7 +5,6 @@ using SymeVik.Views;
 using Prism.Commands;
 using Prism.Mvvm;
 using ServiceStack.OrmLite;
-using ServiceStack.OrmLite.MySql;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -55,7 +55,8 @@ namespace SymeVik.ViewModels
             {
             }
 
-            CustomerScreen = CustomerScreen ?? new CustomerScreen();
+            // A new screen belongs to the signed-in terminal, which is how it is looked up again.
+            CustomerScreen = CustomerScreen ?? new CustomerScreen { TerminalId = App.loginInfo.TerminalId, StoreId = App.loginInfo.StoreId };
         }
 
         public DelegateCommand<object> OnSalePictureCommand

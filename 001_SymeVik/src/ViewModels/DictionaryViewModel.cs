@@ -11,6 +11,7 @@ using ServiceStack.OrmLite;
 using SymeVik.Helper;
 using System.Collections.ObjectModel;
 using SymeVik.Views;
+using Store = SymeVik.Model.Store;
 
 namespace SymeVik.ViewModels
 {
@@ -151,7 +152,7 @@ namespace SymeVik.ViewModels
                     MessageWindow mes = new MessageWindow(Language.AreYouSureToDeleteIt, Language.Question, Language.Yes, Language.No, MessageWindow.MessageIcon.Question);
                     mes.ShowDialog();
                     // Only the left (Yes) button goes on to delete.
-                    if (mes.WindowResultButton != MessageWindow.MessageResultButton.Left)
+                    if (mes.WindowResultButton != MessageWindow.WindowResult.Left)
                         return;
                     var item = (Dictionary)x;
                     using (var db = App.dbFactory.Open())

@@ -10,6 +10,7 @@ using SymeVik.Model;
 using SymeVik.Helper;
 using SymeVik.Views;
 using SymeVik.Languages;
+using DuePayment = SymeVik.Model.DuePayment;
 
 namespace SymeVik.ViewModels
 {
@@ -96,9 +97,8 @@ namespace SymeVik.ViewModels
                 return _EditCommand ?? (_EditCommand = new DelegateCommand<object>(
                         x =>
                         {
-                            // The parameter is cast to Order, so a DuePayment or other non-null
-                            // object passed in throws here rather than returning.
-                            var obj = (Order)x;
+                            // The row is a DuePayment; DueUpdate takes the id of its order.
+                            var obj = (DuePayment)x;
                             if (obj == null) return;
                             App.LoadPage(new DueUpdate(obj.OrderId), Language.Sales);
                         }));

@@ -5,13 +5,13 @@ using SymeVik.Views;
 using Prism.Commands;
 using Prism.Mvvm;
 using ServiceStack.OrmLite;
-using ServiceStack.OrmLite.MySql;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 using System.Windows;
+using DuePayment = SymeVik.Model.DuePayment;
 
 namespace SymeVik.ViewModels
 {
@@ -108,7 +108,7 @@ namespace SymeVik.ViewModels
 						return;
 					}
 
-					App.LoadPage(new DueUpdate(item.DuePaymentId), Language.Sales);
+					App.LoadPage(new DueUpdate(item.OrderId), Language.Sales);
                 }));
             }
         }

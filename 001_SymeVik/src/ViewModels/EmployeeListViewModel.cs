@@ -10,6 +10,7 @@ namespace SymeVik.ViewModels
     using System.Collections.ObjectModel;
     using System.IO;
     using System.Linq;
+    using ServiceStack.OrmLite;
 
     /// <summary>
     /// Employee list with keyword search. Avatars whose files are missing are replaced by the

@@ -1,5 +1,5 @@
 using Prism.Mvvm;
-using Retail.POS.Models;
+using SymeVik.Model;
 using ServiceStack.OrmLite;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,12 +36,12 @@ namespace SymeVik.ViewModels
                 {
                     this.Categories = cn.Select<Category>(c => c.StoreId == App.loginInfo.StoreId);
                     // Suppliers are not filtered by store, unlike categories and dictionaries.
-                    this.Suppliers = cn.Select<Contacts>(c => c.ContactsType == Retail.POS.Models.ContactsType.Supplier);
+                    this.Suppliers = cn.Select<Contacts>(c => c.ContactsType == ContactsType.Supplier);
                     // One query loads all dictionary rows for the store, split in memory by type.
                     var lstDictionaries = cn.Select<Dictionary>(c => c.StoreId == App.loginInfo.StoreId);
-                    this.Sizes = lstDictionaries.Where(c => c.DictionaryType == Retail.POS.Models.DictionaryType.Size).ToList();
-                    this.Colors = lstDictionaries.Where(c => c.DictionaryType == Retail.POS.Models.DictionaryType.Color).ToList();
-                    this.Brands = lstDictionaries.Where(c => c.DictionaryType == Retail.POS.Models.DictionaryType.Brand).ToList();
+                    this.Sizes = lstDictionaries.Where(c => c.DictionaryType == DictionaryType.Size).ToList();
+                    this.Colors = lstDictionaries.Where(c => c.DictionaryType == DictionaryType.Color).ToList();
+                    this.Brands = lstDictionaries.Where(c => c.DictionaryType == DictionaryType.Brand).ToList();
                 }
             }
             catch
@@ -55,9 +55,9 @@ namespace SymeVik.ViewModels
             //insert All item
             Categories.Insert(0, new Category { Name = Languages.Language.All, CategoryId = 0 });
             Suppliers.Insert(0, new Contacts { FirstName = Languages.Language.All, ContactsId = 0 });
-            Sizes.Insert(0, new Dictionary { Name = Languages.Language.All, DictionaryId = 0, DictionaryType = Retail.POS.Models.DictionaryType.Size});
-            Colors.Insert(0, new Dictionary { Name = Languages.Language.All, DictionaryId = 0, DictionaryType = Retail.POS.Models.DictionaryType.Color });
-            Brands.Insert(0, new Dictionary { Name = Languages.Language.All, DictionaryId = 0, DictionaryType = Retail.POS.Models.DictionaryType.Brand });
+            Sizes.Insert(0, new Dictionary { Name = Languages.Language.All, DictionaryId = 0, DictionaryType = DictionaryType.Size});
+            Colors.Insert(0, new Dictionary { Name = Languages.Language.All, DictionaryId = 0, DictionaryType = DictionaryType.Color });
+            Brands.Insert(0, new Dictionary { Name = Languages.Language.All, DictionaryId = 0, DictionaryType = DictionaryType.Brand });
 
         }
     }

@@ -396,7 +396,7 @@ namespace SymeVik.ViewModels
                             // updated.
                             if (Invoice.InvoiceId == 0)
                             {
-                                Invoice.InvoiceId = Convert.ToInt32(db.Insert(Invoice, false));
+                                Invoice.InvoiceId = Convert.ToInt32(db.Insert(Invoice, true));
                             }
                             else
                             {

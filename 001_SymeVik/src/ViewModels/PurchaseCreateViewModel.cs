@@ -118,8 +118,8 @@ namespace SymeVik.ViewModels
                 {
                     MessageWindow messageWindow = new MessageWindow(Language.AreYouSureToDeleteIt, Language.Question, Language.Yes, Language.No, MessageIcon.Question);
                     messageWindow.ShowDialog();
-                    // Button1 is the "Yes" answer. Any other result cancels the delete.
-                    if (messageWindow.WindowResultButton != MessageWindow.EnmMessageWindowResult.Button1)
+                    // Left is the "Yes" answer. Any other result cancels the delete.
+                    if (messageWindow.WindowResultButton != MessageWindow.WindowResult.Left)
                         return;
                     var item = (PurchaseItemView)x;
                     // This removes the line from the screen only. The stored row and its stock are

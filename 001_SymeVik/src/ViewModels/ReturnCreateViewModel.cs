@@ -10,6 +10,8 @@ namespace SymeVik.ViewModels
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
+    using ServiceStack.OrmLite;
+    using Store = SymeVik.Model.Store;
 
     /// <summary>
     /// Builds a return against one paid invoice: the invoice is looked up first, then its items are
@@ -213,7 +215,7 @@ namespace SymeVik.ViewModels
                 // Profit is subtotal minus cost times quantity. For example, a subtotal of 30 with
                 // a cost of 8 and quantity 3 gives 30 - 24 = 6.
                 this.ReturnOrder.Profit += item.Subtotal - item.CostPrice * (decimal)item.Quantity;
-                this.ReturnOrder.Discount += item.Discount;
+                this.ReturnOrder.Discount += item.Discount * (decimal)item.Quantity;
                 foreach (var t in orderItem.Taxes.Where(t => t.OrderItemId == item.OrderItemId))
                 {
                     if (t.TaxType == TaxType.Fixed)

@@ -445,7 +445,7 @@ namespace SymeVik.ViewModels
                     };
                     m.ShowDialog();
 
-                    if (m.WindowResultButton == MessageWindow.WindowResult.OK)
+                    if (m.WindowResultButton == MessageWindow.WindowResult.Left)
                     {
                         try
                         {

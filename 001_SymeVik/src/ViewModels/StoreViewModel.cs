@@ -96,7 +96,8 @@ namespace SymeVik.ViewModels
                     }
                     // The row is removed from the list even when the delete threw, so after an
                     // error the list can differ from the database.
-                    Stores.Remove(store);
+                    Stores = Stores.Where(v => v != store).ToList();
+                    RaisePropertyChanged("Stores");
                 }));
             }
         }
@@ -136,7 +137,8 @@ namespace SymeVik.ViewModels
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
-                    Warehouses.Remove(warehouse);
+                    Warehouses = Warehouses.Where(v => v != warehouse).ToList();
+                    RaisePropertyChanged("Warehouses");
                 }));
             }
         }
@@ -176,7 +178,8 @@ namespace SymeVik.ViewModels
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
-                    Terminals.Remove(terminal);
+                    Terminals = Terminals.Where(v => v != terminal).ToList();
+                    RaisePropertyChanged("Terminals");
                 }));
             }
         }
@@ -206,7 +209,7 @@ namespace SymeVik.ViewModels
                     messageBox.ShowDialog();
                     // Asks first because this rewrites tax rows on every item; any answer but OK
                     // aborts before the parameter is even checked.
-                    if (messageBox.WindowResultButton != MessageWindow.WindowResultButtons.OK) return;
+                    if (messageBox.WindowResultButton != MessageWindow.WindowResult.Left) return;
                     var tax = (Tax)x;
                     if (tax == null) return;
                     try

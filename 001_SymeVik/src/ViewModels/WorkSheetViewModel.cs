@@ -10,6 +10,7 @@ namespace SymeVik.ViewModels
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
+    using ServiceStack.OrmLite;
 
     /// <summary>
     /// Lists clock-in records for a date range and an optional username, 30 per page, newest first.

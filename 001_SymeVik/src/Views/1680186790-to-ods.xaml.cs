@@ -1,17 +1,10 @@
 using SymeVik.UserControls;
 using SymeVik.ViewModels;
 using SymeVik.Helper;
-using Prism.Events;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using SymeVik.Methods;
-using SymeVik.Models;
-using SymeVik.Accounting.Models;
 using SymeVik.Model;
-using SymeVik.Survey.Models;
-using SymeVik.Survey.ViewModels;
-using SymeVik.Survey.UserControls;
 using System.Collections.Generic;
 using System.Windows.Input;
 

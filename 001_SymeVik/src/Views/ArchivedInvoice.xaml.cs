@@ -40,7 +40,7 @@ namespace SymeVik.Views
 
         private void btnDue_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new DueList(), Language.Sales);
+            App.LoadPage(new DueList(), Languages.Language.Sales);
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)

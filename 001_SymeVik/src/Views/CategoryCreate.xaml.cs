@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using LiteDB;
 using SymeVik.Helper;
 using SymeVik.Model;
-using SymeVik.Resources.Languages;
 using SymeVik.ViewModels;
 using SymeVik.Languages;
 using System.Windows.Input;
@@ -35,7 +34,7 @@ namespace SymeVik.Views
 
         private void btnList_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new CategoryList(), Language.Category);
+            App.LoadPage(new CategoryList(), Languages.Language.Category);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using LiteDB;
 using SymeVik.Helper;
 using SymeVik.Model;
-using SymeVik.Resources.Languages;
 using SymeVik.ViewModels;
 using SymeVik.Languages;
 using System.Windows.Input;
@@ -22,7 +21,7 @@ namespace SymeVik.Views
 
         private void btnCreate_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new CategoryCreate(), Language.Category);
+            App.LoadPage(new CategoryCreate(), Languages.Language.Category);
         }
 
         /// <summary>

@@ -71,15 +71,15 @@ namespace SymeVik.Views
         {
             if (DateTime.Now.Hour < 12)
             {
-                return Language.GoodMorning + ", " + App.loginInfo.Name + "!";
+                return Languages.Language.GoodMorning + ", " + App.loginInfo.Name + "!";
             }
             else if (DateTime.Now.Hour < 17)
             {
-                return Language.GoodAfternoon + ", " + App.loginInfo.Name + "!";
+                return Languages.Language.GoodAfternoon + ", " + App.loginInfo.Name + "!";
             }
             else
             {
-                return Language.GoodEvening + ", " + App.loginInfo.Name + "!";
+                return Languages.Language.GoodEvening + ", " + App.loginInfo.Name + "!";
             }
         }
 
@@ -90,7 +90,7 @@ namespace SymeVik.Views
 
             FrameworkElement item = (sender as FrameworkElement);
 
-            string title = Language.Menu;
+            string title = Languages.Language.Menu;
 
             // The tag string picks the page; a tag with no matching case leaves newPage null so
             // nothing opens. A sender without a Tag throws here.
@@ -98,110 +98,110 @@ namespace SymeVik.Views
             {
                 case "SalesRegister":
                     newPage = new SalesRegister(0);
-                    title = Language.SalesRegister;
+                    title = Languages.Language.SalesRegister;
                     break;
                 case "ReturnList":
                     newPage = new ReturnList();
-                    title = Language.Return;
+                    title = Languages.Language.Return;
                     break;
                 case "SalesReport":
                     newPage = new SalesReport();
-                    title = Language.SalesReport;
+                    title = Languages.Language.SalesReport;
                     break;
                 case "DueList":
                     newPage = new DueList();
-                    title = Language.Due;
+                    title = Languages.Language.Due;
                     break;
                 case "InvoiceList":
                     newPage = new InvoiceList();
-                    title = Language.Invoice;
+                    title = Languages.Language.Invoice;
                     break;
                 case "CreateInvoice":
                     newPage = new InvoiceCreate(null);
-                    title = Language.Invoice;
+                    title = Languages.Language.Invoice;
                     break;
                 case "PurchaseList":
                     newPage = new PurchaseList();
-                    title = Language.Purchase;
+                    title = Languages.Language.Purchase;
                     break;
                 case "PurchaseCreate":
                     newPage = new PurchaseCreate(0);
-                    title = Language.Purchase;
+                    title = Languages.Language.Purchase;
                     break;
                 case "InventoryList":
                     newPage = new InventoryList();
-                    title = Language.Inventory;
+                    title = Languages.Language.Inventory;
                     break;
                 // SaleCreate has no case of its own and falls through, so it opens the expense
                 // list under the Expense title.
                 case "SaleCreate":
                 case "ExpenseList":
-                    title = Language.Expense;
+                    title = Languages.Language.Expense;
                     newPage = new ExpenseList();
                     break;
                 case "ContactsList":
                     newPage = new ContactsList();
-                    title = Language.Contacts;
+                    title = Languages.Language.Contacts;
                     break;
                 case "Overview":
                     newPage = new Overview();
-                    title = Language.Overview;
+                    title = Languages.Language.Overview;
                     break;
                 case "DailyReport":
-                    title = Language.DailyReport;
+                    title = Languages.Language.DailyReport;
                     newPage = new DailyReport();
                     break;
                 case "TopSales":
                     newPage = new TopSales();
-                    title = Language.TopSales;
+                    title = Languages.Language.TopSales;
                     break;
                 case "Profit":
                     newPage = new Profit();
-                    title = Language.Profit;
+                    title = Languages.Language.Profit;
                     break;
                 case "EmployeeList":
                     newPage = new EmployeeList();
-                    title = Language.Employee;
+                    title = Languages.Language.Employee;
                     break;
                 case "EmployeeCreate":
-                    title = Language.Employee;
+                    title = Languages.Language.Employee;
                     newPage = new EmployeeCreate(0);
                     break;
                 case "WorkSheet":
                     newPage = new WorkSheet();
-                    title = Language.Employee;
+                    title = Languages.Language.Employee;
                     break;
                 case "Store":
                     newPage = new Store(0);
-                    title = Language.Store;
+                    title = Languages.Language.Store;
                     break;
                 case "Printer":
                     newPage = new Printer(0);
-                    title = Language.Printer;
+                    title = Languages.Language.Printer;
                     break;
                 case "CategoryList":
                     newPage = new CategoryList();
-                    title = Language.Category;
+                    title = Languages.Language.Category;
                     break;
                 case "DictionaryList":
                     newPage = new DictionaryList();
-                    title = Language.Dictionary;
+                    title = Languages.Language.Dictionary;
                     break;
                 case "ItemList":
                     newPage = new ItemList();
-                    title = Language.Item;
+                    title = Languages.Language.Item;
                     break;
                 case "CustomerScreen":
                     newPage = new CustomerScreenSetup();
-                    title = Language.CustomerScreen;
+                    title = Languages.Language.CustomerScreen;
                     break;
                 case "BarcodeMaker":
                     newPage = new BarcodeMaker();
-                    title = Language.BarcodeMaker;
+                    title = Languages.Language.BarcodeMaker;
                     break;
                 case "ItemLabel":
                     newPage = new ItemLabel(0);
-                    title = Language.ItemLabel;
+                    title = Languages.Language.ItemLabel;
                     break;
                 // The backup window is modal and newPage stays null, so the current page is not
                 // replaced and this handler waits until the window closes.
@@ -211,7 +211,7 @@ namespace SymeVik.Views
                     break;
                 case "Manual":
                     newPage = new Manual();
-                    title = Language.Manual;
+                    title = Languages.Language.Manual;
                     break;
             }
 

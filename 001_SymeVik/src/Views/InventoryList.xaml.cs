@@ -73,7 +73,7 @@ namespace SymeVik.Views
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-			var costCol = reportDataGrid.Columns.FirstOrDefault(x => x.Header.ToString() == Language.CostPrice.ToString());
+			var costCol = reportDataGrid.Columns.FirstOrDefault(x => x.Header.ToString() == Languages.Language.CostPrice.ToString());
 			// Cost price is shown only to roles at Manager level or above; lower roles get the
 			// column collapsed.
 			costCol.Visibility = App.loginInfo.RoleType >= RoleType.Manager ? Visibility.Visible : Visibility.Collapsed;
@@ -147,7 +147,7 @@ namespace SymeVik.Views
             dataGrid.Columns.Insert(4, new DataGridTextColumn
             {
                 Binding = new Binding("Quantity"),
-                Header = Language.StockQty,
+                Header = Languages.Language.StockQty,
                 MinWidth = 120
             });
 
@@ -268,7 +268,7 @@ namespace SymeVik.Views
 
                 DatasToExcelHelper.ExportDatasToExcelAsFile(items, properties, headers, width, dialog.FileName);  
 
-                App.ToastMessage(Language.FileSavedSuccessfully, MessageType.Success);
+                App.ToastMessage(Languages.Language.FileSavedSuccessfully, MessageType.Success);
             }
             catch (Exception ex)
             {

@@ -236,7 +236,7 @@ namespace SymeVik.Views
 
         private void AddCustomer_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new ContactsCreate(0, ContactsType.Customer), Language.Contacts);
+            App.LoadPage(new ContactsCreate(0, ContactsType.Customer), Languages.Language.Contacts);
         }
 
 

@@ -48,7 +48,7 @@ namespace SymeVik.Views
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new InvoiceCreate(), Language.Invoice);
+            App.LoadPage(new InvoiceCreate(), Languages.Language.Invoice);
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)

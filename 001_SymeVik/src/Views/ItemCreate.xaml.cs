@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using LiteDB;
 using SymeVik.Helper;
 using SymeVik.Model;
-using SymeVik.Resources.Languages;
 using SymeVik.ViewModels;
 using SymeVik.Languages;
 using System.Windows.Input;

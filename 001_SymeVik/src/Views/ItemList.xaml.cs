@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SymeVik.Languages;
 using SymeVik.ViewModels;
-using SymeVik.Models;
 using System.Windows.Media.Effects;
 
 namespace SymeVik.Views
@@ -28,12 +27,12 @@ namespace SymeVik.Views
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new ItemCreate(), Language.Setup);
+            App.LoadPage(new ItemCreate(), Languages.Language.Setup);
         }
 
         private void btnThumb_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new ItemThumb(), Language.Setup);
+            App.LoadPage(new ItemThumb(), Languages.Language.Setup);
         }
 
         private void DataGrid_Loaded(object sender, RoutedEventArgs e)

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SymeVik.Languages;
 using SymeVik.ViewModels;
-using SymeVik.Models;
 using System.Windows.Media.Effects;
 
 namespace SymeVik.Views
@@ -22,12 +21,12 @@ namespace SymeVik.Views
 
         private void bntList_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new ItemList(), Language.Setup);
+            App.LoadPage(new ItemList(), Languages.Language.Setup);
         }
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new ItemCreate(), Language.Setup);
+            App.LoadPage(new ItemCreate(), Languages.Language.Setup);
         }
 
         private void ListManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)

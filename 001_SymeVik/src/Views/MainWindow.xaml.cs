@@ -99,11 +99,12 @@ namespace SymeVik.Views
                         var result = await WebApiHelper.GetUpdateCheck(
                             App.AppSetting.ActivateUrl, App.ProductCode, App.AppSetting.LicenseKey);
 
-                        // A newer version only sets NeedUpdate in the stored settings;
-                        // App.AppSetting in memory is not touched, so the prompt below shows on a
-                        // later start, not this one.
+                        // A newer version sets NeedUpdate in the stored settings and in memory
+                        // (which Window_Closing saves again); the prompt below shows on a later
+                        // start, not this one.
                         if (result.LatestVersion > App.CurrentVersion)
                         {
+                            App.AppSetting.NeedUpdate = true;
                             // The settings live in the single record with id 1; if it is absent
                             // the flag is simply not written.
                             using (var db = new LiteDatabase(Path.Combine(App._appDataPath, "data.db")))
@@ -132,15 +133,16 @@ namespace SymeVik.Views
             // task just started.
             if (App.AppSetting.NeedUpdate)
             {
-                MessageWindow updateMessage = new MessageWindow(Language.NewVersionNowAvailable,
-                    Language.Information, Language.Update, Language.Skip, MessageIcon.Info);
+                MessageWindow updateMessage = new MessageWindow(Languages.Language.NewVersionNowAvailable,
+                    Languages.Language.Information, Languages.Language.Update, Languages.Language.Skip, MessageIcon.Info);
                 updateMessage.ShowDialog();
 
-                // Button2 is Skip: only then is the stored flag cleared so the prompt stops.
+                // Right is Skip: only then is the stored flag cleared so the prompt stops.
                 // Choosing Update leaves it set, so the prompt repeats on each start until the
                 // flag is cleared elsewhere.
-                if (updateMessage.WindowResultButton == ResultButton.Button2)
+                if (updateMessage.WindowResultButton == WindowResult.Right)
                 {
+                    App.AppSetting.NeedUpdate = false;
                     try
                     {
                         // Failing to clear the flag is ignored; the only result is being asked
@@ -185,7 +187,7 @@ namespace SymeVik.Views
             var popUpText = item.Tag?.ToString();
 
             Page page = null;
-            var title = Language.Menu;
+            var title = Languages.Language.Menu;
 
             // Cases must match the Tag strings in the XAML exactly, spaces included; any tag not
             // listed opens the sales register.
@@ -193,41 +195,41 @@ namespace SymeVik.Views
             {
                 case "Sales Register":
                     page = new SalesRegister(0);
-                    title = Language.SalesRegister;
+                    title = Languages.Language.SalesRegister;
                     break;
                 case "Sales Report":
                     page = new SalesReport();
-                    title = Language.SalesReport;
+                    title = Languages.Language.SalesReport;
                     break;
 
                 case "Expense":
                     page = new ExpenseList();
-                    title = Language.Expense;
+                    title = Languages.Language.Expense;
                     break;
 
                 case "Invoice":
                     page = new InvoiceList();
-                    title = Language.Invoice;
+                    title = Languages.Language.Invoice;
                     break;
 
                 case "Inventory":
                     page = new InventoryList();
-                    title = Language.Inventory;
+                    title = Languages.Language.Inventory;
                     break;
 
                 case "Purchase":
                     page = new PurchaseList();
-                    title = Language.Purchase;
+                    title = Languages.Language.Purchase;
                     break;
 
                 case "Contacts":
                     page = new ContactsList();
-                    title = Language.Contacts;
+                    title = Languages.Language.Contacts;
                     break;
 
                 default:
                     page = new SalesRegister(0);
-                    title = Language.SalesRegister;
+                    title = Languages.Language.SalesRegister;
                     break;
             }
 
@@ -246,8 +248,8 @@ namespace SymeVik.Views
             }
 
             MessageWindow signoutConfirm = 
-                new MessageWindow(Language.AreYouSureToSignOut, Language.Question,
-                Language.Yes, Language.No, MessageIcon.Question);
+                new MessageWindow(Languages.Language.AreYouSureToSignOut, Languages.Language.Question,
+                Languages.Language.Yes, Languages.Language.No, MessageIcon.Question);
 
             signoutConfirm.ShowDialog();
 
@@ -323,7 +325,7 @@ namespace SymeVik.Views
 
             Page page = null;
             var menuItem = sender as MenuItem;
-            var title = Language.Menu;
+            var title = Languages.Language.Menu;
             // Tag must be set on every MenuItem routed here; "About" has no tag and is handled by
             // its own handler.
             switch (menuItem.Tag.ToString())
@@ -332,137 +334,137 @@ namespace SymeVik.Views
 
                 case "SalesRegister":
                     page = new SalesRegister(0);
-                    title = Language.SalesRegister;
+                    title = Languages.Language.SalesRegister;
                     break;
 
                 case "ReturnList":
                     page = new ReturnList();
-                    title = Language.Return;
+                    title = Languages.Language.Return;
                     break;
 
                 case "SalesReport":
                     page = new SalesReport();
-                    title = Language.SalesReport;
+                    title = Languages.Language.SalesReport;
                     break;
 
 
                 case "DueList":
                     page = new DueList();
-                    title = Language.Due;
+                    title = Languages.Language.Due;
                     break;
 
                 case "InvoiceList":
                     page = new InvoiceList();
-                    title = Language.Invoice;
+                    title = Languages.Language.Invoice;
                     break;
 
                 case "CreateInvoice":
                     page = new InvoiceCreate(null);
-                    title = Language.Invoice;
+                    title = Languages.Language.Invoice;
                     break;
 
                 case "PurchaseList":
                     page = new PurchaseList();
-                    title = Language.Purchase;
+                    title = Languages.Language.Purchase;
                     break;
 
                 case "PurchaseCreate":
                     page = new PurchaseCreate(0);
-                    title = Language.Purchase;
+                    title = Languages.Language.Purchase;
                     break;
 
                 case "InventoryList":
                     page = new InventoryList();
-                    title = Language.Inventory;
+                    title = Languages.Language.Inventory;
                     break;
 
                 // "SaleCreate" falls through and opens the expense list.
                 case "SaleCreate":
                 case "ExpenseList":
-                    title = Language.Expense;
+                    title = Languages.Language.Expense;
                     page = new ExpenseList();
                     break;
 
 
                 case "ContactsList":
                     page = new ContactsList();
-                    title = Language.Contacts;
+                    title = Languages.Language.Contacts;
                     break;
 
                 case "Overview":
                     page = new Overview();
-                    title = Language.Overview;
+                    title = Languages.Language.Overview;
                     break;
 
                 case "DailyReport":
-                    title = Language.DailyReport;
+                    title = Languages.Language.DailyReport;
                     page = new DailyReport();
                     break;
 
                 case "TopSales":
                     page = new TopSales();
-                    title = Language.TopSales;
+                    title = Languages.Language.TopSales;
                     break;
 
 
                 case "Profit":
                     page = new Profit();
-                    title = Language.Profit;
+                    title = Languages.Language.Profit;
                     break;
 
                 case "EmployeeList":
                     page = new EmployeeList();
-                    title = Language.Employee;
+                    title = Languages.Language.Employee;
                     break;
 
                 case "EmployeeCreate":
-                    title = Language.Employee;
+                    title = Languages.Language.Employee;
                     page = new EmployeeCreate(0);
                     break;
 
                 case "WorkSheet":
                     page = new WorkSheet();
-                    title = Language.Employee;
+                    title = Languages.Language.Employee;
                     break;
 
                 case "Store":
                     page = new Store(0);
-                    title = Language.Store;
+                    title = Languages.Language.Store;
                     break;
 
                 case "Printer":
                     page = new Printer(0);
-                    title = Language.Printer;
+                    title = Languages.Language.Printer;
                     break;
 
                 case "CategoryList":
                     page = new CategoryList();
-                    title = Language.Category;
+                    title = Languages.Language.Category;
                     break;
 
                 case "DictionaryList":
                     page = new DictionaryList();
-                    title = Language.Dictionary;
+                    title = Languages.Language.Dictionary;
                     break;
 
                 case "ItemList":
                     page = new ItemList();
-                    title = Language.Item;
+                    title = Languages.Language.Item;
                     break;
 
                 case "CustomerScreen":
                     page = new CustomerScreenSetup();
-                    title = Language.CustomerScreen;
+                    title = Languages.Language.CustomerScreen;
                     break;
 
                 case "BarcodeMaker":
                     page = new BarcodeMaker();
-                    title = Language.BarcodeMaker;
+                    title = Languages.Language.BarcodeMaker;
                     break;
 
                 case "ItemLabel":
                     page = new ItemLabel(0);
-                    title = Language.ItemLabel;
+                    title = Languages.Language.ItemLabel;
                     break;
 
                 // Backup and open-drawer do not navigate: page stays null, so the current page is
@@ -474,7 +476,7 @@ namespace SymeVik.Views
 
                 case "Manual":
                     page = new Manual();
-                    title = Language.Manual;
+                    title = Languages.Language.Manual;
                     break;
 
                 case "OpenDrawer":
@@ -509,12 +511,12 @@ namespace SymeVik.Views
                     Terminal terminal = db.SingleById<Terminal>(App.loginInfo.TerminalId);
 
                     if (terminal == null)
-                        throw new Exception(Language.TerminalDeviceNeedToSetUpFirst);
+                        throw new Exception(Languages.Language.TerminalDeviceNeedToSetUpFirst);
 
                     printer = db.SingleById<ReceiptPrinter>(terminal.PrinterId);
 
                     if(printer == null)
-                        throw new Exception(Language.TerminalPrinterNeedToSetUpFirst);
+                        throw new Exception(Languages.Language.TerminalPrinterNeedToSetUpFirst);
                 }
 
                 // Opening the drawer runs off the UI thread so a slow or offline printer does not
@@ -561,7 +563,7 @@ namespace SymeVik.Views
         private void UserInfoEditClick(object sender, RoutedEventArgs e)
         {
             userInfoPopup.IsOpen = false;
-            App.LoadPage(new Profile(), Language.Account);
+            App.LoadPage(new Profile(), Languages.Language.Account);
         }
 
         #endregion Personal Info
@@ -605,12 +607,12 @@ namespace SymeVik.Views
         private string GetGreeting()
         {
             if (DateTime.Now.Hour < 12)
-                return Language.GoodMorning;
+                return Languages.Language.GoodMorning;
 
             if (DateTime.Now.Hour < 17)
-                return Language.GoodAfternoon;
+                return Languages.Language.GoodAfternoon;
 
-            return Language.GoodEvening;
+            return Languages.Language.GoodEvening;
         }
 
         private void BtnAbout_Click(object sender, RoutedEventArgs e)
@@ -638,8 +640,8 @@ namespace SymeVik.Views
         {
 
             MessageWindow closeConfirm =
-                new MessageWindow(Language.AreYouSureToCloseProgram, Language.Question,
-                Language.Yes, Language.No, MessageIcon.Question);
+                new MessageWindow(Languages.Language.AreYouSureToCloseProgram, Languages.Language.Question,
+                Languages.Language.Yes, Languages.Language.No, MessageIcon.Question);
 
             closeConfirm.ShowDialog();
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using SymeVik.Languages;
 using SymeVik.ViewModels;
-using SymeVik.Models;
 using System.Windows.Media.Effects;
 
 namespace SymeVik.Views
@@ -53,7 +52,7 @@ namespace SymeVik.Views
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
         {
-			App.LoadPage(new PurchaseList(), Language.Purchase);
+			App.LoadPage(new PurchaseList(), Languages.Language.Purchase);
         }
 
         private void txtPaidAmount_InputComplated(object sender, RoutedEventArgs e)

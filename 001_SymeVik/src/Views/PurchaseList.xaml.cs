@@ -27,7 +27,7 @@ namespace SymeVik.Views
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new PurchaseCreate(), Language.Purchase);
+            App.LoadPage(new PurchaseCreate(), Languages.Language.Purchase);
         }
 
         private void DataGrid_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)

@@ -37,7 +37,7 @@ namespace SymeVik.Views
         {
             // Passes 0, which ReturnCreate receives as its constructor argument, when opening the
             // return screen.
-            App.LoadPage(new ReturnCreate(0),Language.Return);
+            App.LoadPage(new ReturnCreate(0),Languages.Language.Return);
         }
 
 

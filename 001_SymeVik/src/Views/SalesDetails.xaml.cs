@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using SymeVik.Languages;
 using SymeVik.ViewModels;
-using SymeVik.Models;
 
 namespace SymeVik.Views
 {
@@ -37,7 +36,7 @@ namespace SymeVik.Views
 
         private void Back_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(null, Language.Sales);
+            App.LoadPage(null, Languages.Language.Sales);
         }
 
         private void DataGrid_Loaded(object sender, RoutedEventArgs e)

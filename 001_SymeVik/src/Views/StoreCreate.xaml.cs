@@ -40,7 +40,7 @@ namespace SymeVik.Views
 
         private void btnList_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new Store(), Language.Store);
+            App.LoadPage(new Store(), Languages.Language.Store);
         }
     }
 }

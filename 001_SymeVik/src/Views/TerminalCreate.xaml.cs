@@ -31,7 +31,7 @@ namespace SymeVik.Views
 
         private void btnList_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            App.LoadPage(new Store(), Language.Store);
+            App.LoadPage(new Store(), Languages.Language.Store);
         }
 
         /// <summary>

@@ -1,21 +1,13 @@
 using SymeVik.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
-using Prism.Events;
-using SymeVik.Helpers;
-using Prism.Services.Dialogs;
 using System;
 using ToastNotifications.Position;
-using SymeVik.Methods;
 using ServiceStack.OrmLite;
-using SymeVik.Transaction.Models;
 using ToastNotifications.Messages;
 using log4net;
-using SymeVik.Context;
 using Microsoft.Win32;
 using System.Threading.Tasks;
-using ServiceStack;
-using ServiceStack.OrmLite.Sqlite;
 
 namespace SymeVik.Views
 {

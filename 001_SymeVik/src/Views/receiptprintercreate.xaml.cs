@@ -49,5 +49,12 @@ namespace SymeVik.Views
             //To avoid the mouse wheel event being handled twice we mark as complete here.
             e.Handled = true;
         }
+
+        private void ConnectType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The view model's command works out which connection fields the chosen type shows.
+            var vm = this.DataContext as ReceiptPrinterCreateViewModel;
+            if (vm != null) ((ICommand)vm.ChangedTypeCommand).Execute(null);
+        }
     }
 }

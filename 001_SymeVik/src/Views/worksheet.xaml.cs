@@ -1,12 +1,10 @@
 using SymeVik.Helper;
 using SymeVik.Model;
-using SymeVik.Sales.ViewModels;
 using SymeVik.ViewModels;
 using ServiceStack.OrmLite;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using ServiceStack.OrmLite.Sqlite;
 using System;
 using System.Linq;
 
