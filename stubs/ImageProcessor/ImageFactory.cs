@@ -29,11 +29,10 @@ namespace ImageProcessor
             _preserveExifData = preserveExifData;
         }
 
-        /// <summary>The file is read at once and not kept open; Save without Format keeps its format.</summary>
+        /// <summary>The picture is copied and the file let go at once; Save without Format keeps its format.</summary>
         public ImageFactory Load(string imagePath)
         {
-            using (MemoryStream ms = new MemoryStream(File.ReadAllBytes(imagePath)))
-            using (Image source = Image.FromStream(ms, true, true))
+            using (Image source = Image.FromFile(imagePath))
             {
                 _loadedFormat = new ImageFormat(source.RawFormat.Guid);
                 _exif = source.PropertyItems;

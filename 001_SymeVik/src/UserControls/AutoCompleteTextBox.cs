@@ -14,8 +14,13 @@ namespace SymeVik.UserControls
     /// SelectedItem. Enter is not swallowed, so a KeyBinding on the control still runs after a
     /// pick. Setting SelectedItem from outside shows that item; setting it to null empties the box.
     /// </summary>
-    public partial class AutoCompleteTextBox : Control
+    public class AutoCompleteTextBox : Control
     {
+        /// <summary>
+        /// SuggestionTextBox.xaml, read once and shared by every box.
+        /// </summary>
+        private static ResourceDictionary _look;
+
         public static readonly DependencyProperty ProviderProperty =
             DependencyProperty.Register("Provider", typeof(ISuggestionProvider), typeof(AutoCompleteTextBox),
                 new PropertyMetadata(null));
@@ -69,7 +74,14 @@ namespace SymeVik.UserControls
 
         public AutoCompleteTextBox()
         {
-            InitializeComponent();
+            if (_look == null)
+            {
+                _look = new ResourceDictionary
+                {
+                    Source = new Uri("/WelnoZo;component/UserControls/SuggestionTextBox.xaml", UriKind.Relative)
+                };
+            }
+            Style = (Style)_look[typeof(AutoCompleteTextBox)];
         }
 
         public override void OnApplyTemplate()

@@ -82,7 +82,7 @@ namespace SymeVik.ViewModels
 						{
 							using (IDbConnection conn = App.dbFactory.Open())
 							{
-								conn.Delete<Contacts>((Contacts v) => v.ContactsId == this.SelectedItem.CustomerId);
+								conn.Delete<SymeVik.Model.Order>((SymeVik.Model.Order v) => v.OrderId == this.SelectedItem.OrderId);
 							}
 						}
 						catch (Exception e)
@@ -92,6 +92,9 @@ namespace SymeVik.ViewModels
 						// The row is removed from the local list even if the database call failed.
 						this.Items.Remove(this.SelectedItem);
 						this.SelectedItem = null;
+						// Items is a plain list, so the grid sees the removal only through a new list.
+						this.Items = new List<SymeVik.Model.Order>(this.Items);
+						base.RaisePropertyChanged("Items");
 					}
 				}));
 			}

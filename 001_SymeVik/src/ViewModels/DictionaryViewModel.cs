@@ -128,6 +128,8 @@ namespace SymeVik.ViewModels
                     // 0.
                     if (Stores.Any())
                         StoreId = Stores.FirstOrDefault().StoreId;
+                    // Kept in SelectedType too, which ChangedStoreCommand reloads with.
+                    SelectedType = DictionaryType.Size;
                     LoadCategory(StoreId, DictionaryType.Size);
                 }
             }

@@ -183,6 +183,9 @@ namespace SymeVik.ViewModels
             }
 
 			RaisePropertyChanged("Expense");
+			// The picker shows and Save reads Category, so it follows the loaded CategoryId.
+			Category = Categories.FirstOrDefault(c => c.DictionaryId == Expense.CategoryId);
+			RaisePropertyChanged("Category");
             // Runs even after a load error, using whatever Expense is then.
             LoadThumb(Expense.Attachment);
         }

@@ -190,9 +190,9 @@ namespace SymeVik.ViewModels
                     // Archiving marks the order Completed, while SaveCommand saves it as Pended.
                     if (OrderHelper.SaveOrder(Order, Items.ToList(), OrderStatus.Completed, Customer.ContactsId))
                     {
-                        // The Archived status is set only in memory here, and this method never
-                        // writes the invoice back to the database.
+                        // The invoice is stored as Archived, so it cannot be archived again.
                         Invoice.InvoiceStatus = InvoiceStatus.Archived;
+                        db.Update(Invoice);
                         App.LoadPage(null, "Menu");
                     }
                 }

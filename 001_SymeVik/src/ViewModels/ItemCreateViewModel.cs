@@ -183,11 +183,14 @@ namespace SymeVik.ViewModels
                         }
 
                         // Converts the entered percentage into a money amount, e.g. price 50 and
-                        // 10 percent stores 5. Saving twice in percent mode would convert the
-                        // already converted value again.
+                        // 10 percent stores 5. The type then turns to money, so saving again after
+                        // a refused save does not convert the amount a second time.
                         if (DiscountType == DiscountType.Percent)
                         {
                             Item.Discount = Item.RetailPrice * Item.Discount / 100;
+                            DiscountType = DiscountType.Money;
+                            RaisePropertyChanged("DiscountType");
+                            RaisePropertyChanged("Item");
                         }
 
                         if (string.IsNullOrEmpty(Item.Thumb))
@@ -209,6 +212,8 @@ namespace SymeVik.ViewModels
                                 var folder = "0";
                                 folder = (db.Count<Item>() / 200).ToString();
                                 string path = Path.Combine(App._appDataPath, _imageFolder, folder);
+                                // CreateItemPicture does not make the folder itself.
+                                Directory.CreateDirectory(path);
                                 Item.Thumb = ImageHelper.CreateItemPicture(path, Item.Name);
                             }
                             // ItemId 0 means a new row; it is stamped with the login store and
@@ -341,6 +346,9 @@ namespace SymeVik.ViewModels
                     // Typing an existing code switches the screen to that item, so the save
                     // becomes an update of it.
                     Item = item;
+                    // Ticks left from the previous item are cleared; the new list also makes the
+                    // view redraw the ticks.
+                    Taxes = Taxes.Select(t => { t.Checked = false; return t; }).ToList();
 
                     if (Item.Taxes != null && Item.Taxes.Any())
                     {

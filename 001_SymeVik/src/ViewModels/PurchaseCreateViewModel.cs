@@ -135,6 +135,9 @@ namespace SymeVik.ViewModels
         public DelegateCommand<object> SaveCommand =>
             _SaveCommand ?? (_SaveCommand = new DelegateCommand<object>(x =>
             {
+                // A failed save rolls back; the id goes back too, or the next save would update a
+                // purchase that was never stored.
+                int purchaseId = Purchase.PurchaseId;
                 try
                 {
                     DateTime now = DateTime.Now;
@@ -262,6 +265,7 @@ namespace SymeVik.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    Purchase.PurchaseId = purchaseId;
                     App.ToastMessage(ex.Message, MessageType.Error);
                     LogHelper.WriteLog(GetType(), ex);
                 }

@@ -148,6 +148,7 @@ namespace SymeVik.ViewModels {
                 Order = new Order();
                 Order.InvoiceNo = OrderHelper.GenerateInvoiceNo();
                 RaisePropertyChanged("Order");
+                RaisePropertyChanged("CanEdit");
 
                 DisplayCustomerScreen(Order, Items.ToList());
             }));
@@ -638,6 +639,7 @@ namespace SymeVik.ViewModels {
                 App.ToastMessage(ex.Message, MessageType.Error);
             }
             RaisePropertyChanged("Order");
+            RaisePropertyChanged("CustomerSuggestion");
             // The reloaded status may lock editing, so CanEdit is refreshed along with Order.
             RaisePropertyChanged("CanEdit");
 

@@ -24,7 +24,9 @@ namespace SymeVik.ViewModels
         {
             WorkRecord = new WorkRecord
             {
-                Date=DateTime.Now
+                // A day without time, as sign-in stores it, so sign-out finds the record.
+                Date=DateTime.Today,
+                Username = App.loginInfo.Username
             };
 
             try
@@ -62,19 +64,19 @@ namespace SymeVik.ViewModels
 
                         using (var db = App.dbFactory.Open())
                         {
-                            // At most one record per date and logged-in user is expected; Single
+                            // At most one record per date and user is expected; Single
                             // matches on the exact Date value, time part included, so a date
                             // carrying a different time creates a new row.
-                            var dbWorkRecord = db.Single<WorkRecord>(w => w.Date == WorkRecord.Date && w.Username == App.loginInfo.Username);
+                            var dbWorkRecord = db.Single<WorkRecord>(w => w.Date == WorkRecord.Date && w.Username == WorkRecord.Username);
 
                             if (dbWorkRecord == null)
                             {
-                                // The row is always stored under the logged-in user and store,
-                                // whatever employee the form holds.
+                                // The row is stored under the employee the form holds and the
+                                // logged-in store.
                                 dbWorkRecord = new WorkRecord
                                 {
                                     Date = WorkRecord.Date,
-                                    Username = App.loginInfo.Username,
+                                    Username = WorkRecord.Username,
                                     StoreId = App.loginInfo.StoreId,
                                     InDate = WorkRecord.InDate,
                                     OutDate = WorkRecord.OutDate,
@@ -139,7 +141,7 @@ namespace SymeVik.ViewModels
                     {
                         WorkRecord = new WorkRecord
                         {
-                            Date = DateTime.Now
+                            Date = DateTime.Today
                         };
                     }
                 }

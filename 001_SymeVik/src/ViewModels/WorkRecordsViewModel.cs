@@ -38,6 +38,7 @@ namespace SymeVik.ViewModels
         private DelegateCommand<object> _SearchCommand;
         public DelegateCommand<object> SearchCommand => _SearchCommand ?? (_SearchCommand = new DelegateCommand<object>(x =>
         {
+            Page = 1;
             LoadItems(StartDate, EndDate);
         }));
 

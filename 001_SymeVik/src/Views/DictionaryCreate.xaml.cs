@@ -39,11 +39,11 @@ namespace SymeVik.Views
 
         /// <summary>
         /// Fills the value from the trimmed, lower-cased name, e.g. " Red " becomes "red", but only
-        /// when the value box already holds text; an empty value is left empty.
+        /// when the value box is still empty; a typed value is kept.
         /// </summary>
         private void txtName_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(txtValue.Text)
+            if (string.IsNullOrEmpty(txtValue.Text)
                 && !string.IsNullOrEmpty(txtName.Text)
                 )
             {

@@ -278,9 +278,10 @@ namespace SymeVik.Views
 
         private void NumberInput_Click(object sender, RoutedEventArgs e)
         {
-            var data = reportDataGrid.SelectedItem as Item;
+            // The item of the clicked button's row; the grid's selected row may be another one.
+            var data = (sender as FrameworkElement)?.DataContext as Item;
 
-            // Without a selected row there is no item to edit, so the click does nothing.
+            // Without an item there is nothing to edit, so the click does nothing.
             if (data == null) return;
 
             var button = sender as Button;

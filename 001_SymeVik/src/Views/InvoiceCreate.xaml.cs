@@ -79,6 +79,23 @@ namespace SymeVik.Views
             App.DoEvents();
         }
 
+        private void MainDataGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ((ICommand)_vm.MouseDoubleCommand).Execute(null);
+        }
+
+        private void MainDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((ICommand)_vm.SelectionChangedCommand).Execute(null);
+        }
+
+        private void MainDataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+        {
+            // The edited price, discount or quantity reaches the line only after this event, so
+            // the totals are worked out again once it has.
+            Dispatcher.BeginInvoke(new Action(() => _vm.ResetOrderTotal()));
+        }
+
         private void EditBox_MouseUp(object sender, MouseButtonEventArgs e)
         {
             var txtBox = sender as TextBlock;

@@ -43,7 +43,7 @@ namespace SymeVik.Views
             // Only a release over a category counts (not over the scroll bar). The press has
             // already selected it, so the command reads the new one.
             if (ItemsControl.ContainerFromElement(categoryListBox, e.OriginalSource as DependencyObject) == null) return;
-            _vm.CategorySelectedCommand.Execute(null);
+            ((ICommand)_vm.CategorySelectedCommand).Execute(null);
         }
 
         private void ProductListBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -52,7 +52,7 @@ namespace SymeVik.Views
             if (ItemsControl.ContainerFromElement(productListBox, e.OriginalSource as DependencyObject) == null) return;
             if (_vm.SelectedProduct != null)
             {
-                _vm.ProductSelectCommand.Execute(_vm.SelectedProduct);
+                ((ICommand)_vm.ProductSelectCommand).Execute(_vm.SelectedProduct);
             }
         }
 
@@ -75,7 +75,7 @@ namespace SymeVik.Views
         private void ApplyPaidAmount()
         {
             paidAmountTextBox.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
-            _vm.AmountChangedCommand.Execute(null);
+            ((ICommand)_vm.AmountChangedCommand).Execute(null);
         }
 
         /// <summary>

@@ -29,10 +29,10 @@ namespace SymeVik.Views
             ObservableCollection<WorkRecord> transactionReports;
             using (var db = App.dbFactory.Open())
             {
-                // Start is inclusive and end is exclusive, both cut to midnight. A range of 1 Jan
-                // to 3 Jan prints records from 1 and 2 Jan only.
+                // Both days are included, as in the list: a range of 1 Jan to 3 Jan prints records
+                // from 1 Jan 00:00 up to, not including, 4 Jan 00:00.
                 var ev = db.From<WorkRecord>()
-                        .Where(w => w.InDate >= _vm.StartDate.Date && w.InDate < _vm.EndDate.Date);
+                        .Where(w => w.InDate >= _vm.StartDate.Date && w.InDate < _vm.EndDate.AddDays(1).Date);
 
                 // A blank or whitespace-only username leaves the filter off, so every user's
                 // records are printed.
