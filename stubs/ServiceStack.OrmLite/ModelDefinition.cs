@@ -26,8 +26,10 @@ namespace ServiceStack.OrmLite
 
             foreach (var property in modelType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (property.GetIndexParameters().Length > 0 || property.GetGetMethod() == null
-                    || property.IsDefined(typeof(IgnoreAttribute), true))
+                // [Ignore] is checked first: it may mark a property of a WPF type (Store.LogoSource),
+                // whose signature cannot be read where WPF is absent (the tests on Linux).
+                if (property.IsDefined(typeof(IgnoreAttribute), true) || property.GetIndexParameters().Length > 0
+                    || property.GetGetMethod() == null)
                 {
                     continue;
                 }

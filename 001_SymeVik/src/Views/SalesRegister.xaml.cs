@@ -1,6 +1,9 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using SymeVik.Helper;
+using SymeVik.Model;
 using SymeVik.ViewModels;
 
 namespace SymeVik.Views
@@ -84,12 +87,21 @@ namespace SymeVik.Views
         /// </summary>
         private void QuickCheck_Click(object sender, RoutedEventArgs e)
         {
-            var window = new QuickCheckWindow(_vm.Items.Count == 0) { Owner = Window.GetWindow(this) };
-            window.ShowDialog();
-
-            if (window.isAppenedToCart && window.category != null)
+            try
             {
-                _vm.AddOtherItem(null, null, window.category.CategoryId, window.category.Name, window.amount, window.taxes);
+                // The window needs at least one enabled category; without one it cannot be built.
+                var window = new QuickCheckWindow(_vm.Items.Count == 0) { Owner = Window.GetWindow(this) };
+                window.ShowDialog();
+
+                if (window.isAppenedToCart && window.category != null)
+                {
+                    _vm.AddOtherItem(null, null, window.category.CategoryId, window.category.Name, window.amount, window.taxes);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.ToastMessage(ex.Message, MessageType.Error);
+                LogHelper.WriteLog(GetType(), ex);
             }
         }
 
@@ -98,12 +110,21 @@ namespace SymeVik.Views
         /// </summary>
         private void QuickCreateItem_Click(object sender, RoutedEventArgs e)
         {
-            var window = new QuickCreateItemWindow { Owner = Window.GetWindow(this) };
-            window.ShowDialog();
-
-            if (!window.isCanceled && window.category != null)
+            try
             {
-                _vm.AddOtherItem(window.code, window.name, window.category.CategoryId, window.category.Name, window.amount, window.taxes);
+                var window = new QuickCreateItemWindow { Owner = Window.GetWindow(this) };
+                window.ShowDialog();
+
+                // Closed with OK and a category picked (closing the window otherwise adds nothing).
+                if (!window.isCanceled && window.category != null)
+                {
+                    _vm.AddOtherItem(window.code, window.name, window.category.CategoryId, window.category.Name, window.amount, window.taxes);
+                }
+            }
+            catch (Exception ex)
+            {
+                App.ToastMessage(ex.Message, MessageType.Error);
+                LogHelper.WriteLog(GetType(), ex);
             }
         }
     }
