@@ -119,7 +119,17 @@ namespace ImageProcessor
             {
                 foreach (PropertyItem item in _exif)
                 {
-                    _image.SetPropertyItem(item);
+                    try
+                    {
+                        _image.SetPropertyItem(item);
+                    }
+                    catch (NotSupportedException)
+                    {
+                        // A tag the GDI+ build cannot store is left out; the others are kept.
+                    }
+                    catch (ArgumentException)
+                    {
+                    }
                 }
             }
             ImageFormat format = _format != null ? _format.ImageFormat : _loadedFormat;

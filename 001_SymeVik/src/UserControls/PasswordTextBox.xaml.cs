@@ -46,6 +46,19 @@ namespace SymeVik.UserControls
             InitializeComponent();
         }
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            // What is typed in the masked box is the control's Text, and a Text set through a
+            // binding shows in the masked box.
+            if (this.Template.FindName("PART_PasswordShower", this) is PasswordBox box)
+            {
+                box.Password = Text;
+                box.PasswordChanged += (s, e) => { if (Text != box.Password) Text = box.Password; };
+                TextChanged += (s, e) => { if (box.Password != Text) box.Password = Text; };
+            }
+        }
+
         private void PasswordTextBox_GotFocus(object sender, RoutedEventArgs e)
         {
             // Before Loaded the template parts may not exist yet.
