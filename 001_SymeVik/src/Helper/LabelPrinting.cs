@@ -208,6 +208,11 @@ namespace SymeVik.Helper
             var localPrintServer = new LocalPrintServer();
             var pq = localPrintServer.GetPrintQueue(printer);
             pd.PrintQueue = pq;
+            // A template's content is never shown in a window, so it is laid out here; an element
+            // that was never arranged prints blank.
+            element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            element.Arrange(new Rect(element.DesiredSize));
+            element.UpdateLayout();
             // The job name is "label_" followed by the invoice number or item name, so it can be
             // found in the print queue.
             pd.PrintVisual(element, "label_" + name);
