@@ -235,7 +235,7 @@ namespace SymeVik.Helper
 					// and grey medium border 1, centered.
 					cellFormats.AppendChild(new CellFormat
 					{
-						FormatId = 1,
+						FontId = 1,
 						FillId = 2,
 						BorderId = 1,
 						Alignment = new Alignment { Horizontal = HorizontalAlignmentValues.Center, Vertical = VerticalAlignmentValues.Center }

@@ -234,11 +234,18 @@ namespace SymeVik.Helper
 
         /// <summary>
         /// Prints the sale receipt of the lines on the register; openDrawer also kicks the cash
-        /// drawer when the printer has one.
+        /// drawer when the printer has one. The lines may not be saved yet (a bill printed before
+        /// payment, or a held order changed since), so the order's tax rows, which the receipt
+        /// lists, are worked out from them as SaveOrder does.
         /// </summary>
         public static void PrintReceipt(Order order, List<OrderItemView> items, PrintingType printingType, bool openDrawer)
         {
-            PrintOrderReceipt(order, items.Select((item, index) => ToOrderItem(item, index, order)).ToList(), printingType, openDrawer);
+            var orderItems = items.Select((item, index) => ToOrderItem(item, index, order)).ToList();
+            using (IDbConnection db = App.dbFactory.Open())
+            {
+                CalculateOrder(db, order, orderItems);
+            }
+            PrintOrderReceipt(order, orderItems, printingType, openDrawer);
         }
 
         /// <summary>

@@ -104,9 +104,8 @@ namespace SymeVik.ViewModels
             var item = (OrderItemView)x;
             if (item != null)
             {
-                // Totals are not recomputed here, so ReturnOrder keeps the removed line's amounts
-                // until another quantity change.
                 this.Items.Remove(item);
+                this.ResetOrderTotal(this.Items);
             }
         }));
 

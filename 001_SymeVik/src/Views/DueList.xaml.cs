@@ -29,7 +29,7 @@ namespace SymeVik.Views {
                 var mySqlExpression = db.From<Model.DuePayment>()
                     .Where(o => o.StoreId == App.loginInfo.StoreId
                     && o.CreateDate >= _vm.StartDate
-                    && o.CreateDate < _vm.EndDate);
+                    && o.CreateDate < _vm.EndDate.AddDays(1).Date);
 
                 // With no keywords every due in the range is printed.
                 if (!string.IsNullOrWhiteSpace(_vm.Keywords))
