@@ -112,13 +112,14 @@ namespace SymeVik.ViewModels
                 return _DeleteCommand ?? (_DeleteCommand = new DelegateCommand<object>(
                         x =>
                         {
-                            // Deletes the selected due payment row (as DuePaymentViewModel does).
+                            // Deletes the Order row with the selected item's OrderId, not the due
+                            // payment row itself.
                             if (SelectedItem == null) return;
                             try
                             {
                                 using (IDbConnection dbConn = App.dbFactory.Open())
                                 {
-                                    dbConn.Delete<DuePayment>(v => v.DuePaymentId == SelectedItem.DuePaymentId);
+                                    dbConn.Delete<Order>(v => v.OrderId == SelectedItem.OrderId);
                                 }
                             }
                             catch (Exception ex) { App.ToastMessage(ex.Message, MessageType.Error); }

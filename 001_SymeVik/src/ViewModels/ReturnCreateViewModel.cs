@@ -126,9 +126,8 @@ namespace SymeVik.ViewModels
 
         public DelegateCommand<Object> SaveCommand => _SaveCommand ?? (_SaveCommand = new DelegateCommand<object>((x) =>
         {
-            // A saved return already has an id, so saving it again does nothing; nor does saving
-            // while no invoice is found (PaidOrder is null then).
-            if (this.ReturnOrder.OrderReturnId > 0 || this.PaidOrder == null) { return; }
+            // A saved return already has an id, so saving it again does nothing.
+            if (this.ReturnOrder.OrderReturnId > 0) { return; }
 
             this.ReturnOrder.InvoiceNo = this.PaidOrder.InvoiceNo;
             this.ReturnOrder.CustomerId = this.PaidOrder.CustomerId;
