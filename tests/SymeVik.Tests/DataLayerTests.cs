@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -33,6 +34,8 @@ namespace SymeVik.Tests
         };
 
         static readonly MethodInfo CheckSchema = typeof(DatabaseHelper).GetMethod("CheckSchema", BindingFlags.NonPublic | BindingFlags.Static);
+
+        static readonly MethodInfo CalculateOrder = typeof(OrderHelper).GetMethod("CalculateOrder", BindingFlags.NonPublic | BindingFlags.Static);
 
         static readonly string SqliteFolder = Path.Combine(Path.GetTempPath(), "symevik-tests-" + Guid.NewGuid().ToString("N"));
 
@@ -260,6 +263,48 @@ namespace SymeVik.Tests
                     transaction.Commit();
                 }
                 Assert.Equal("P-2", db.Select<Purchase>().Single().InvoiceNo);
+            }
+        }
+
+        [Fact]
+        public void SaleFiguresFollowTheTaxTypesTheProfitCategoriesAndThePaidAmount()
+        {
+            using (var db = Database("SQLite").Open())
+            {
+                int regular = (int)db.Insert(new Category { Name = "Regular" }, true);
+                int percent = (int)db.Insert(new Category { Name = "Percent", ProfitType = ProfitType.Percent, ProfitValue = 20 }, true);
+                int fixedProfit = (int)db.Insert(new Category { Name = "Fixed", ProfitType = ProfitType.Fixed, ProfitValue = 3 }, true);
+                int gross = (int)db.Insert(new Category { Name = "Gross", ProfitAsNetSales = true }, true);
+                var items = new List<OrderItem>
+                {
+                    new OrderItem { CategoryId = regular, Quantity = 2, RetailPrice = 10, Discount = 1, CostPrice = 4, Taxes = new List<OrderItemTax>
+                    {
+                        new OrderItemTax { Name = "Eco", TaxType = TaxType.Fixed, Rate = 0.5 },
+                        new OrderItemTax { Name = "GST", TaxType = TaxType.Percentage, Rate = 5 }
+                    } },
+                    new OrderItem { CategoryId = percent, Quantity = 1, RetailPrice = 50, CostPrice = 30, Taxes = new List<OrderItemTax>
+                    {
+                        new OrderItemTax { Name = "GST", TaxType = TaxType.Percentage, Rate = 5 }
+                    } },
+                    new OrderItem { CategoryId = fixedProfit, Quantity = 4, RetailPrice = 5, CostPrice = 1 },
+                    new OrderItem { CategoryId = gross, Quantity = 1, RetailPrice = 30, CostPrice = 10 }
+                };
+                var order = new Order { PaidAmount = 100 };
+
+                CalculateOrder.Invoke(null, new object[] { db, order, items });
+
+                Assert.Equal(new[] { 18m, 50m, 20m, 30m }, items.Select(i => i.Subtotal));
+                Assert.Equal((118m, 2m, 4.4m, 122.4m), (order.Subtotal, order.Discount, order.Tax, order.Total));
+                Assert.Equal(new[] { ("Eco", 1.0m), ("GST", 3.4m) }, order.Taxes.Select(t => (t.Name, t.Amount)).OrderBy(t => t.Name));
+                // Profit 10 + 20 % of 50 + 3 × 4 + 20; the gross-profit category counts its profit as sales.
+                Assert.Equal((52m, 108m), (order.Profit, order.NetSales));
+                Assert.Equal((22.4m, 0m), (order.DueAmount, order.ChangeAmount));
+
+                // Worked out again with more paid: the tax rows are rebuilt, not added to.
+                order.PaidAmount = 130;
+                CalculateOrder.Invoke(null, new object[] { db, order, items });
+                Assert.Equal((0m, 7.6m), (order.DueAmount, order.ChangeAmount));
+                Assert.Equal(4.4m, order.Taxes.Sum(t => t.Amount));
             }
         }
     }

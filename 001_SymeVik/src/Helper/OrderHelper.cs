@@ -56,7 +56,9 @@ namespace SymeVik.Helper
         /// old lines and taxes replaced, and the stock its old lines held is given back first
         /// (not when it was cancelled, since cancelling already gave it back). Each line then
         /// takes its quantity off a tracked item and adds one to the item's OrderTotal, the rank
-        /// of the register's Top list. No line throws NoItemHasBeenSelected.
+        /// of the register's Top list. A completed order left with a balance gets its first
+        /// DuePayment row (what was paid and what is due), so the due list can take the rest.
+        /// No line throws NoItemHasBeenSelected.
         /// </summary>
         public static bool SaveOrder(Order order, List<OrderItemView> items, OrderStatus status, int customerId)
         {
@@ -125,6 +127,26 @@ namespace SymeVik.Helper
                     {
                         tax.OrderId = order.OrderId;
                         db.Insert(tax);
+                    }
+
+                    if (status == OrderStatus.Completed && order.DueAmount > 0 && db.Count<DuePayment>(d => d.OrderId == order.OrderId) == 0)
+                    {
+                        var now = DateTime.Now;
+                        db.Insert(new DuePayment
+                        {
+                            InvoiceNo = order.InvoiceNo,
+                            OrderId = order.OrderId,
+                            ContactsId = order.CustomerId,
+                            Contacts = order.Customer,
+                            TotalAmount = order.Total,
+                            ReceiveAmount = order.PaidAmount,
+                            DueAmount = order.DueAmount,
+                            Payby = order.Payby,
+                            ReceiveDate = now,
+                            CreateDate = now,
+                            CreateBy = App.loginInfo.Username,
+                            StoreId = order.StoreId
+                        });
                     }
 
                     trans.Commit();

@@ -112,14 +112,12 @@ namespace SymeVik.ViewModels
                 return _DeleteCommand ?? (_DeleteCommand = new DelegateCommand<object>(
                         x =>
                         {
-                            // Deletes the Order row with the selected item's OrderId, not the due
-                            // payment row itself.
                             if (SelectedItem == null) return;
                             try
                             {
                                 using (IDbConnection dbConn = App.dbFactory.Open())
                                 {
-                                    dbConn.Delete<Order>(v => v.OrderId == SelectedItem.OrderId);
+                                    dbConn.Delete<DuePayment>(v => v.DuePaymentId == SelectedItem.DuePaymentId);
                                 }
                             }
                             catch (Exception ex) { App.ToastMessage(ex.Message, MessageType.Error); }

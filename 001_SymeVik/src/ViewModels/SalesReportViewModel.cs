@@ -538,6 +538,7 @@ namespace SymeVik.ViewModels
 
             RaisePropertyChanged("Order");
             RaisePropertyChanged("Items");
+            RaisePropertyChanged("Customer");
             RaisePropertyChanged("CanEdit");
             RaisePropertyChanged("CanCancel");
         }

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using SymeVik.Helper;
 using SymeVik.Languages;
 using SymeVik.UserControls;
 using SymeVik.ViewModels;
@@ -23,6 +24,12 @@ namespace SymeVik.Views
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
+            // The listed invoices under a header with the search's dates.
+            var wpfPrinting = new WpfPrinting();
+            var dataGrid = wpfPrinting.GetDataGridWithOutPagination(listDataGrid, _vm.Items, null);
+            wpfPrinting.PrintDataGrid(dataGrid, _vm,
+                FindResource("headerDataTemplate") as DataTemplate,
+                FindResource("footerDataTemplate") as DataTemplate);
         }
 
         private void InvoiceTextBox_BehindTextClick(object sender, RoutedEventArgs e)

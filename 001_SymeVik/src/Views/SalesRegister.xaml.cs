@@ -23,6 +23,11 @@ namespace SymeVik.Views
             InitializeComponent();
 
             _vm = DataContext as SalesRegisterViewModel;
+            // Each payment starts the keypad from 0, not from the last sale's amount.
+            _vm.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "IsPayment" && _vm.IsPayment) paidAmountTextBox.ClearInputText(true);
+            };
             if (orderId > 0)
             {
                 _vm.LoadOrder(orderId);
