@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
@@ -14,6 +15,7 @@ namespace SymeVik.Tests
     {
         /// <summary>
         /// The sales report's export: orders, then its total rows, whose listed columns stay empty.
+        /// Run in a decimal-comma culture, as a store's culture may be: numbers stay invariant.
         /// </summary>
         [Fact]
         public void SalesReportExportHoldsHeadersValuesAndTotalRows()
@@ -27,6 +29,8 @@ namespace SymeVik.Tests
             var headers = new List<string> { "Invoice No", "Customer", "Date", "Status", "Pay by", "Cashier", "Subtotal", "NetSales", "Profit", "Total" };
             var cleared = new List<string> { "OrderStatus", "Payby", "Subtotal", "NetSales", "Profit" };
             var file = Path.Combine(Path.GetTempPath(), "symevik-test-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
             try
             {
                 DatasToExcelHelper.ExportDatasToExcelAsFile(orders, columns, headers, cleared, new List<uint> { 20, 40, 30, 20, 20, 20, 15, 15, 15, 15 }, file);
@@ -50,6 +54,7 @@ namespace SymeVik.Tests
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 File.Delete(file);
             }
         }

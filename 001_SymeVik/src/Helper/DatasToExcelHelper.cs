@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -340,7 +341,7 @@ namespace SymeVik.Helper
 									{
 										Cell cell = new Cell
 										{
-											CellValue = new CellValue(Convert.ToString(value)),
+											CellValue = new CellValue(Convert.ToString(value, CultureInfo.InvariantCulture)),
 											DataType = CellValues.Number,
 											CellReference = colChar.ToUpper() + row.RowIndex
 										};

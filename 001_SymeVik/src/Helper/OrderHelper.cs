@@ -31,13 +31,14 @@ namespace SymeVik.Helper
         }
 
         /// <summary>
-        /// A new item code: the clock to the millisecond followed by `length` random digits, so
-        /// GenerateCode(3) gives 18 digits such as "210304101530123407". The random tail keeps
-        /// codes made in the same millisecond (an import) apart.
+        /// A new item code: the clock to the second followed by `length` random digits, so
+        /// GenerateCode(3) gives 15 digits such as "210304101530407", which fit the 15 characters
+        /// of PurchaseItem.Code. The random tail keeps codes made in the same second (an import)
+        /// apart.
         /// </summary>
         public static string GenerateCode(int length)
         {
-            var code = DateTime.Now.ToString("yyMMddHHmmssfff");
+            var code = DateTime.Now.ToString("yyMMddHHmmss");
             lock (_random)
             {
                 for (int i = 0; i < length; i++)

@@ -89,12 +89,9 @@ namespace SymeVik.ViewModels
 						{
 							App.ToastMessage(e.Message, MessageType.Error);
 						}
-						// The row is removed from the local list even if the database call failed.
-						this.Items.Remove(this.SelectedItem);
+						// Loaded again, so the totals rows follow the delete.
 						this.SelectedItem = null;
-						// Items is a plain list, so the grid sees the removal only through a new list.
-						this.Items = new List<SymeVik.Model.Order>(this.Items);
-						base.RaisePropertyChanged("Items");
+						this.LoadItems(this.StartDate, this.EndDate, this.Keywords);
 					}
 				}));
 			}

@@ -15,8 +15,8 @@ using System.Data;
 namespace SymeVik.ViewModels
 {
     /// <summary>
-    /// Lists one store's stock 30 items per page. Filters are passed to LoadItems on every call
-    /// rather than kept, so Search, Low and Out always restart at page 1.
+    /// Lists one store's stock 30 items per page. Filters are passed to LoadItems on every call,
+    /// so Search, Low and Out always restart at page 1; paging keeps the last stock status.
     /// </summary>
     public class InventoryListViewModel : BindableBase
     {
@@ -28,6 +28,7 @@ namespace SymeVik.ViewModels
         public bool IsManager { get;set; }
 
         private int _totalPages;
+        private StockStatus _stockStatus;
 
         public string CurrentPage => $"{Page} / {_totalPages}";
 
@@ -74,7 +75,7 @@ namespace SymeVik.ViewModels
                     return;
                 }
                 Page++;
-                LoadItems(CategoryId, Keywords, Page);
+                LoadItems(CategoryId, Keywords, Page, _stockStatus);
             }));
 
         private DelegateCommand<object> _PrevPageCommand;
@@ -86,7 +87,7 @@ namespace SymeVik.ViewModels
                     return;
                 }
                 Page--;
-                LoadItems(CategoryId, Keywords, Page);
+                LoadItems(CategoryId, Keywords, Page, _stockStatus);
             }));
 
         private DelegateCommand<object> _EditCommand;
@@ -158,6 +159,7 @@ namespace SymeVik.ViewModels
 
         internal void LoadItems(int categoryId, string keywords = "", int page = 1, StockStatus stockStatus = StockStatus.Enough)
         {
+            _stockStatus = stockStatus;
             int pageSize = 30;
             int skip = (page - 1) * pageSize;
 

@@ -552,11 +552,61 @@ namespace SymeVik.ViewModels
         }
     }
 
+    /// <summary>
+    /// The signed-in store's completed orders summed by day of sale (subtotal, net sales and
+    /// profit as OrderHelper stored them), with a total row; each row's label is in InvoiceNo.
+    /// </summary>
     public class ProfitViewModel : BindableBase
     {
+        public List<Order> Items { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
+
+        DelegateCommand<object> _SearchCommand;
+        public DelegateCommand<object> SearchCommand => _SearchCommand ??
+            (_SearchCommand = new DelegateCommand<object>(x => LoadItems(StartDate, EndDate)));
+
         public ProfitViewModel()
         {
+            // Opens on this month up to today.
+            DateTime now = DateTime.Now;
+            StartDate = new DateTime(now.Year, now.Month, 1);
+            EndDate = now;
+            LoadItems(StartDate, EndDate);
+        }
 
+        internal void LoadItems(DateTime startDate, DateTime endDate)
+        {
+            DateTime from = startDate.Date;
+            DateTime to = endDate.AddDays(1).Date;
+            try
+            {
+                using (IDbConnection db = App.dbFactory.Open())
+                {
+                    var orders = db.Select<Order>(o => o.StoreId == App.loginInfo.StoreId && o.OrderStatus == OrderStatus.Completed
+                        && o.CreateDate >= from && o.CreateDate < to);
+                    Items = orders.GroupBy(o => o.CreateDate.Value.Date).OrderBy(g => g.Key).Select(g => new Order
+                    {
+                        InvoiceNo = g.Key.ToShortDateString(),
+                        Subtotal = g.Sum(o => o.Subtotal),
+                        NetSales = g.Sum(o => o.NetSales),
+                        Profit = g.Sum(o => o.Profit)
+                    }).ToList();
+                    Items.Add(new Order
+                    {
+                        InvoiceNo = Language.Total,
+                        Subtotal = orders.Sum(o => o.Subtotal),
+                        NetSales = orders.Sum(o => o.NetSales),
+                        Profit = orders.Sum(o => o.Profit),
+                        Tag = RowTag.Total
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteLog(GetType(), ex);
+            }
+            RaisePropertyChanged("Items");
         }
     }
 

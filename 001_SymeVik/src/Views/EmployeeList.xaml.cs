@@ -39,6 +39,12 @@ namespace SymeVik.Views
             e.Handled = true;
         }
 
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The page is kept while Add or Edit is open, so coming back lists the changes.
+            _vm.LoadItems(_vm.Keywords);
+        }
+
         private void DataGrid_Loaded(object sender, RoutedEventArgs e)
         {
             var dataGrid = sender as DataGrid;

@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using Microsoft.Win32;
+using SymeVik.Helper;
+using SymeVik.Model;
 using SymeVik.ViewModels;
 
 namespace SymeVik.Views
@@ -10,19 +15,46 @@ namespace SymeVik.Views
     public partial class Profit
     {
         
+        private readonly ProfitViewModel _vm;
+
         public Profit()
         {
             InitializeComponent();
+            _vm = DataContext as ProfitViewModel;
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            
+            try
+            {
+                var wpfPrinting = new WpfPrinting();
+                var grid = wpfPrinting.GetDataGridWithOutPagination(dataGridMain, _vm.Items, null);
+                wpfPrinting.PrintDataGrid(grid, _vm, (DataTemplate)FindResource("headerDataTemplate"), (DataTemplate)FindResource("footerDataTemplate"));
+            }
+            catch (Exception ex)
+            {
+                App.ToastMessage(ex.Message, MessageType.Error);
+            }
         }
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-           
+            var sfd = new SaveFileDialog { Filter = @"XLSX files|*.xlsx" };
+            if (sfd.ShowDialog() != true)
+                return;
+
+            try
+            {
+                var xmlNames = new List<string> { "InvoiceNo", "Subtotal", "NetSales", "Profit" };
+                var headers = new List<string> { Languages.Language.Date, Languages.Language.Subtotal, Languages.Language.NetSales, Languages.Language.Profit };
+                var columnWidths = new List<uint> { 20, 15, 15, 15 };
+                DatasToExcelHelper.ExportDatasToExcelAsFile(_vm.Items, xmlNames, headers, columnWidths, sfd.FileName);
+                App.ToastMessage(Languages.Language.FileSavedSuccessfully, MessageType.Success);
+            }
+            catch (Exception ex)
+            {
+                App.ToastMessage(ex.Message, MessageType.Error);
+            }
         }
 
         private void DataGrid_ManipulationBoundaryFeedback(object sender, System.Windows.Input.ManipulationBoundaryFeedbackEventArgs e)

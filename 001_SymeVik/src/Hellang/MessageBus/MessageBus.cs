@@ -1,3 +1,4 @@
+// Written for this program: no registry serves the message bus package, and the program holds only its interfaces.
 using System;
 using System.Collections.Generic;
 using System.Linq;
