@@ -64,6 +64,7 @@ namespace SymeVik
             if (!isNew)
             {
                 Application.Current.Shutdown();
+                return null;
             }
 
             // [HandleOnUIThread] handlers run synchronously on the UI dispatcher, whatever thread publishes.

@@ -232,7 +232,7 @@ namespace SymeVik.Helper
 							Vertical = VerticalAlignmentValues.Center
 						}
 					});
-					// Style index 1, used by header cells: bold-indexed format, light solid fill 2
+					// Style index 1, used by header cells: bold font 1, light solid fill 2
 					// and grey medium border 1, centered.
 					cellFormats.AppendChild(new CellFormat
 					{

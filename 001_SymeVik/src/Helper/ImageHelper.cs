@@ -353,6 +353,7 @@ namespace SymeVik.Helper
                 // must already exist, because it is not created here.
                 originalImage = Path.Combine(outPath, Guid.NewGuid().ToString("N") + ".jpg");
                 GenerateAvtarImage(originalImage, initials, font, foreColor, background);
+                font.Dispose();
             }
             catch
             {

@@ -216,6 +216,8 @@ namespace SymeVik.Helper
             // The job name is "label_" followed by the invoice number or item name, so it can be
             // found in the print queue.
             pd.PrintVisual(element, "label_" + name);
+            pq.Dispose();
+            localPrintServer.Dispose();
         }
 
     }

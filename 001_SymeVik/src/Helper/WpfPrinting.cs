@@ -599,7 +599,7 @@ namespace SymeVik.Helper
 
         public void PrintPage(Page page)
         {
-            while (true)
+            for (int tries = 1; ; tries++)
             {
                 try
                 {
@@ -671,9 +671,10 @@ namespace SymeVik.Helper
                     // page size.
                     PrintFixedDocument(document, PageOrientation.Landscape);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    continue;
+                    if (tries < 3) continue;
+                    LogHelper.WriteLog(this.GetType(), ex.Message);
                 }
 
                 break;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -24,6 +25,8 @@ namespace SymeVik.UserControls
         /// go to the first operand.
         /// </summary>
         private string operationalSign = "";
+        // True while the display shows a result, "Error" or an operand not yet typed after an operator.
+        private bool newEntry;
         public Calculator()
         {
             InitializeComponent();
@@ -32,6 +35,9 @@ namespace SymeVik.UserControls
         private void btnNumber_Click(object sender, RoutedEventArgs e)
         {
             string number = (sender as Button).Content.ToString();
+            if (newEntry)
+                this.numberBox.Text = "0";
+            newEntry = false;
             // Input is ignored once the display reaches 19 characters, the minus sign and decimal
             // point included.
             if (this.numberBox.Text.Length < 19)
@@ -42,19 +48,18 @@ namespace SymeVik.UserControls
                 {
                     this.numberBox.Text = number;
                 }
-                else
+                else if (number != "." || !this.numberBox.Text.Contains("."))
                 {
                     this.numberBox.Text = this.numberBox.Text + number;
                 }
                 if (operationalSign == "")
                 {
-                    // TryParse leaves 0 in the operand when the text does not parse, for example
-                    // after "Error" is shown.
-                    double.TryParse(this.numberBox.Text, out fistNumber);
+                    // TryParse leaves 0 in the operand when the text does not parse.
+                    double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out fistNumber);
                 }
                 else
                 {
-                    double.TryParse(this.numberBox.Text, out secondNumber);
+                    double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out secondNumber);
                 }
             }
         }
@@ -62,17 +67,17 @@ namespace SymeVik.UserControls
         private void btnPM_Click(object sender, RoutedEventArgs e)
         {
             double number;
-            double.TryParse(this.numberBox.Text, out number);
+            double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
             number = -number;
             // Re-formatting drops trailing zeros and a trailing point, so "12.50" becomes "-12.5".
-            this.numberBox.Text = number.ToString();
+            this.numberBox.Text = number.ToString(CultureInfo.InvariantCulture);
             if (operationalSign == "")
             {
-                double.TryParse(this.numberBox.Text, out fistNumber);
+                double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out fistNumber);
             }
             else
             {
-                double.TryParse(this.numberBox.Text, out secondNumber);
+                double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out secondNumber);
             }
         }
 
@@ -104,7 +109,7 @@ namespace SymeVik.UserControls
         {
             // Chaining applies the pending operation before storing the new one, so 2 + 3 then ×
             // shows "5 ×" above and waits for the next operand.
-            if (operationalSign != "")
+            if (operationalSign != "" && !newEntry)
             {
                 double result;
                 switch (operationalSign)
@@ -163,12 +168,13 @@ namespace SymeVik.UserControls
             }
             else
             {
-                // The typed value is already in fistNumber, so only the display is cleared for the
-                // second operand.
+                // The typed value or running result is already in fistNumber, so only the display is
+                // cleared for the second operand.
                 this.numberBox.Text = "0";
                 operationalSign = (sender as Button).Content.ToString();
                 this.numberSighBox.Text = fistNumber.ToString() + " " + operationalSign;
             }
+            newEntry = true;
         }
 
         private void btnOperational_Click(object sender, RoutedEventArgs e)
@@ -186,7 +192,7 @@ namespace SymeVik.UserControls
                         fistNumber = result;
                         secondNumber = 0;
                         operationalSign = "";
-                        this.numberBox.Text = result.ToString();
+                        this.numberBox.Text = result.ToString(CultureInfo.InvariantCulture);
                         this.numberSighBox.Text = "";
                         break;
                     case "–":
@@ -194,7 +200,7 @@ namespace SymeVik.UserControls
                         fistNumber = result;
                         secondNumber = 0;
                         operationalSign = "";
-                        this.numberBox.Text = result.ToString();
+                        this.numberBox.Text = result.ToString(CultureInfo.InvariantCulture);
                         this.numberSighBox.Text = "";
                         break;
                     case "×":
@@ -203,7 +209,7 @@ namespace SymeVik.UserControls
                             fistNumber = result;
                             secondNumber = 0;
                             operationalSign = "";
-                            this.numberBox.Text = result.ToString();
+                            this.numberBox.Text = result.ToString(CultureInfo.InvariantCulture);
                             this.numberSighBox.Text = "";
                         }
                         break;
@@ -214,7 +220,7 @@ namespace SymeVik.UserControls
                             fistNumber = result;
                             secondNumber = 0;
                             operationalSign = "";
-                            this.numberBox.Text = result.ToString();
+                            this.numberBox.Text = result.ToString(CultureInfo.InvariantCulture);
                             this.numberSighBox.Text = "";
                         }
                         else
@@ -227,6 +233,7 @@ namespace SymeVik.UserControls
                         }
                         break;
                 }
+                newEntry = true;
             }
         }
 
@@ -245,11 +252,11 @@ namespace SymeVik.UserControls
                 this.numberBox.Text = "0";
             if (operationalSign == "")
             {
-                double.TryParse(this.numberBox.Text, out fistNumber);
+                double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out fistNumber);
             }
             else
             {
-                double.TryParse(this.numberBox.Text, out secondNumber);
+                double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out secondNumber);
             }
         }
 
@@ -261,6 +268,9 @@ namespace SymeVik.UserControls
                 string number = e.Key.ToString();
                 number = number.Replace("NumPad","");
                 number = number.Replace("D", "");
+                if (newEntry)
+                    this.numberBox.Text = "0";
+                newEntry = false;
                 if (this.numberBox.Text.Length < 19)
                 {
                     // Only digit keys reach this branch, so unlike the button handler there is no
@@ -275,11 +285,11 @@ namespace SymeVik.UserControls
                     }
                     if (operationalSign == "")
                     {
-                        double.TryParse(this.numberBox.Text, out fistNumber);
+                        double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out fistNumber);
                     }
                     else
                     {
-                        double.TryParse(this.numberBox.Text, out secondNumber);
+                        double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out secondNumber);
                     }
                 }
             }
@@ -297,11 +307,11 @@ namespace SymeVik.UserControls
                     this.numberBox.Text = "0";
                 if (operationalSign == "")
                 {
-                    double.TryParse(this.numberBox.Text, out fistNumber);
+                    double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out fistNumber);
                 }
                 else
                 {
-                    double.TryParse(this.numberBox.Text, out secondNumber);
+                    double.TryParse(this.numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out secondNumber);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -131,7 +132,7 @@ namespace SymeVik.UserControls
                 // double.Parse throw, and the outer catch then clears Text.
                 try
                 {
-                    var d = double.Parse(Text);
+                    var d = double.Parse(Text, CultureInfo.InvariantCulture);
                     if (d > 100)
                     {
                         // Values above 100 are capped, and 100 itself gets its own branch below.
@@ -146,21 +147,20 @@ namespace SymeVik.UserControls
                 }
                 finally
                 {
-                    // "100" is special-cased because prefixing it with "0." would give 0.100, not
-                    // 1.0.
+                    // "100" formats as 1.0.
                     if (Text == "100")
                     {
-                        Text = $"{1.0:P}";
+                        Text = FormattableString.Invariant($"{1.0:P}");
                     }
                     else
                     {
-                        // All dots are removed and "0." is placed in front, so the digits are read
-                        // as a fraction. For example, "25" gives 0.25, which formats as 25.00 %.
-                        Text = $"{double.Parse("0." + Text.Replace(".", "")):P}";
+                        // The value is divided by 100. For example, "25" gives 0.25, which formats as
+                        // 25.00 %.
+                        Text = FormattableString.Invariant($"{double.Parse(Text, CultureInfo.InvariantCulture) / 100:P}");
                     }
                     // The P format includes the culture's percent sign. The template already shows
                     // '%' beside the box, so it is removed here.
-                    Text = Text.Replace("%", "");
+                    Text = Text.Replace("%", "").Trim();
                 }
             }
             catch
@@ -176,9 +176,8 @@ namespace SymeVik.UserControls
         }
 
         /// <summary>
-        /// Keeps only digits and the first '.', then formats the result with the current culture's
-        /// currency format and strips the currency symbol. For example, "12.5" becomes "12.50"
-        /// under a culture whose currency symbol matches App.CurrencySymbol.
+        /// Keeps only digits and the first '.', then formats the result as currency with '.' decimals
+        /// and strips the currency symbol. For example, "12.5" becomes "12.50".
         /// </summary>
         private void moneyTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
@@ -205,7 +204,7 @@ namespace SymeVik.UserControls
                 SelectionStart = index;
                 // The C format may add group separators and the currency symbol. Only the symbol
                 // is removed on the next line.
-                Text = $"{double.Parse(Text):C}";
+                Text = double.Parse(Text, CultureInfo.InvariantCulture).ToString("C", new NumberFormatInfo { CurrencySymbol = App.CurrencySymbol });
                 Text = Text.Replace(App.CurrencySymbol, "");
             }
             catch

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 using System.Windows;
@@ -44,8 +45,8 @@ namespace SymeVik.UserControls {
         public static readonly DependencyProperty InputTextValueProperty =
             DependencyProperty.Register("InputText", typeof(string), typeof(NumberKeyboardTextBox), new PropertyMetadata("0", OnTextChanged));
 
-        public string Total {
-            get { return GetValue(TotalValueProperty) as string; }
+        public double Total {
+            get { return (double)GetValue(TotalValueProperty); }
             set { SetValue(TotalValueProperty, value); }
         }
 
@@ -92,7 +93,7 @@ namespace SymeVik.UserControls {
                 // 0.01, then 2 gives 0.12, then 5 gives 1.25.
                 string s = "0.0" + button.Content.ToString();
                 double tmpNumber = 0;
-                double.TryParse(s, out tmpNumber);
+                double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out tmpNumber);
                 MemoryNumber = MemoryNumber * 10 + tmpNumber;
                 InputText = DoubleToString(MemoryNumber, 2);
             }
@@ -248,18 +249,18 @@ namespace SymeVik.UserControls {
         }
 
         /// <summary>
-        /// Truncates to scale decimals, never rounds, so binary residue past the cents is cut:
-        /// "12.3456" becomes "12.34". Text without "." is returned as is, so 5 shows "5", not
-        /// "5.00".
+        /// Rounds to scale + 1 decimals to drop binary residue, then truncates to scale decimals:
+        /// "12.3456" becomes "12.34". Text without the culture's decimal separator is returned as
+        /// is, so 5 shows "5", not "5.00".
         /// </summary>
         private string DoubleToString(double num, int scale) {
-            string s = num.ToString();
-            int index = s.IndexOf(".");
+            string s = Math.Round(num, scale + 1).ToString();
+            int index = s.IndexOf(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
             int totalLen = s.Length;
             if (index != -1) {
-                return string.Format("{0}.{1}", s.Substring(0, index), s.Substring(index + 1, Math.Min(totalLen - index - 1, scale)));
+                return s.Substring(0, index + 1 + Math.Min(totalLen - index - 1, scale));
             } else {
-                return num.ToString();
+                return s;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -292,7 +293,7 @@ namespace SymeVik.UserControls
             {
                 // The digit d becomes 0.0d, that is d/100. Combined with the ×10 this shifts
                 // digits in from the right: 1, 2, 3 give 0.01, 0.12, 1.23.
-                double.TryParse("0.0" + btn.Content.ToString(), out double value);
+                double.TryParse("0.0" + btn.Content.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
                 MemoryNumber = MemoryNumber * 10 + value;
                 tbInput.Text = DoubleToString(MemoryNumber, 2);
             }
@@ -390,8 +391,8 @@ namespace SymeVik.UserControls
             }
             else if (KeyValidator.IsEnterKey(key))
             {
-                // Enter applies the same conversion, cap and formatting as OK. Unlike OK, it does
-                // not raise a separate completion path, because the event below covers it.
+                // Enter applies the same conversion, cap and formatting as OK, and like OK raises
+                // the completion event.
                 if (InputType == InputType.Percent)
                 {
                     MemoryNumber = InputMaxValue * MemoryNumber / 100;
@@ -410,6 +411,8 @@ namespace SymeVik.UserControls
                     InputText = MemoryNumber.ToString("0.##");
                 }
                 EditPopup.IsOpen = false;
+                RoutedEventArgs newEventArgs = new RoutedEventArgs(InputComplatedEvent);
+                RaiseEvent(newEventArgs);
             }
             else if (KeyValidator.IsEscKey(key))
             {
@@ -417,26 +420,22 @@ namespace SymeVik.UserControls
                 tbInput.Text = oldValue.ToString();
                 EditPopup.IsOpen = false;
             }
-            // This is raised after every key release, including digits and unrecognised keys, not
-            // only after Enter.
-            RoutedEventArgs newEventArgs = new RoutedEventArgs(InputComplatedEvent);
-            RaiseEvent(newEventArgs);
         }
 
         /// <summary>
-        /// Truncates (does not round) to at most `scale` decimals and pads a single decimal to two.
-        /// For example, 0.1 becomes "0.10", 0.129 becomes "0.12", and 5 becomes "5.00". Parsing
-        /// looks for '.', so it relies on the culture using '.' as the decimal separator.
+        /// Rounds to scale + 1 decimals to drop binary residue, then truncates to at most `scale`
+        /// decimals and pads a single decimal to two. For example, 0.1 becomes "0.10", 0.129
+        /// becomes "0.12", and 5 becomes "5.00". The current culture's decimal separator is used.
         /// </summary>
         private string DoubleToString(double num, int scale)
         {
-            string numString = num.ToString();
-            int pointIndex = numString.IndexOf(".");
+            string numString = Math.Round(num, scale + 1).ToString();
+            int pointIndex = numString.IndexOf(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
             int length = numString.Length;
             if (pointIndex != -1)
             {
                 int takeCount = Math.Min(length - pointIndex - 1, scale);
-                string ret = $"{numString.Substring(0, pointIndex)}.{numString.Substring(pointIndex + 1, takeCount)}";
+                string ret = numString.Substring(0, pointIndex + 1 + takeCount);
                 if (takeCount == 1)
                 {
                     ret += "0";

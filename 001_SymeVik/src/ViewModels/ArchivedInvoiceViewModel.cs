@@ -113,9 +113,9 @@ namespace SymeVik.ViewModels
 
         internal void SaveInvoice()
         {
-            // Only an invoice never stored is written; one with an id is left unchanged, so saving
-            // repeatedly adds no duplicates.
-            if (Invoice.InvoiceId == 0)
+            // Only an invoice never stored is written, and only for a stored order; one with an
+            // id is left unchanged, so saving repeatedly adds no duplicates.
+            if (Order.OrderId > 0 && Invoice.InvoiceId == 0)
             {
                 Invoice.OrderId = Order.OrderId;
                 // Overwrites any customer name set in LoadInvoice with the same company-first

@@ -102,13 +102,11 @@ namespace SymeVik.ViewModels
 			try
 			{
 				DateTime fromDateTime = startDate.Date;
-				// Adds one day and cuts to midnight, so the end date is included in full. Together
-				// with the strict comparisons, an order at exactly midnight of the start day is
-				// left out.
+				// Adds one day and cuts to midnight, so the end date is included in full.
 				DateTime toDateTime = endDate.AddDays(1.0).Date;
 				using (IDbConnection conn = App.dbFactory.Open())
 				{
-					SqlExpression<SymeVik.Model.Order> order = conn.From<SymeVik.Model.Order>().Where((SymeVik.Model.Order o) => o.CreateDate > fromDateTime && o.CreateDate < toDateTime && o.OrderStatus == OrderStatus.Completed).OrderByDescending((SymeVik.Model.Order m) => m.OrderId);
+					SqlExpression<SymeVik.Model.Order> order = conn.From<SymeVik.Model.Order>().Where((SymeVik.Model.Order o) => o.CreateDate >= fromDateTime && o.CreateDate < toDateTime && o.OrderStatus == OrderStatus.Completed).OrderByDescending((SymeVik.Model.Order m) => m.OrderId);
 					if (!string.IsNullOrWhiteSpace(keywords))
 					{
 						// The keyword is matched as a substring of the payment method or the

@@ -119,12 +119,10 @@ namespace SymeVik.ViewModels
                                 {
                                     dbConn.Delete<DuePayment>(v => v.DuePaymentId == SelectedItem.DuePaymentId);
                                 }
+                                Items.Remove(SelectedItem);
+                                SelectedItem = null;
                             }
                             catch (Exception ex) { App.ToastMessage(ex.Message, MessageType.Error); }
-                            // The row is removed from the list even when the delete failed, so the
-                            // list can drift from the database until the next search.
-                            Items.Remove(SelectedItem);
-                            SelectedItem = null;
                         }));
             }
         }

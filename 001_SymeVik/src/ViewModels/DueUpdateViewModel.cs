@@ -34,6 +34,8 @@ namespace SymeVik.ViewModels
                 return _SaveCommand ?? (_SaveCommand = new DelegateCommand<object>(
                         x =>
                         {
+                            // Put back when the save fails, so a retry starts from the stored amounts.
+                            decimal dueAmount = Order.DueAmount, paidAmount = Order.PaidAmount, changeAmount = Order.ChangeAmount;
                             try
                             {
                                 DateTime now = DateTime.Now;
@@ -80,6 +82,9 @@ namespace SymeVik.ViewModels
                             }
                             catch (Exception ex)
                             {
+                                Order.DueAmount = dueAmount;
+                                Order.PaidAmount = paidAmount;
+                                Order.ChangeAmount = changeAmount;
                                 App.ToastMessage(ex.Message, MessageType.Error);
                                 LogHelper.WriteLog(GetType(), ex.Message);
                             }

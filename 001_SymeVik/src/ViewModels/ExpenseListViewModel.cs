@@ -238,7 +238,8 @@ namespace SymeVik.ViewModels
             }
             catch (Exception ex)
             {
-                // Errors are only logged and the previous page stays shown.
+                // The error is shown and logged, and the previous page stays shown.
+                App.ToastMessage(ex.Message, MessageType.Error);
                 LogHelper.WriteLog(GetType(), ex);
             }
 

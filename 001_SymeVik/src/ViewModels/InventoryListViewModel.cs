@@ -49,8 +49,9 @@ namespace SymeVik.ViewModels
                     Suppliers = db.Select<Contacts>(c => c.ContactsType == ContactsType.Supplier);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(this.GetType(), ex.Message);
                 Categories = new List<Category>();
                 Suppliers = new List<Contacts>();
             }
@@ -129,16 +130,13 @@ namespace SymeVik.ViewModels
                     {
                         db.Delete<Item>(v => v.ItemId == SelectedItem.ItemId);
                     }
+                    Items.Remove(SelectedItem);
+                    SelectedItem = null;
                 }
                 catch (Exception ex)
                 {
                     App.ToastMessage(ex.Message, MessageType.Error);
                 }
-
-                // Runs even when the delete threw, so the row leaves the grid after the error
-                // toast.
-                Items.Remove(SelectedItem);
-                SelectedItem = null;
             }));
 
         private DelegateCommand<object> _LowStockCommand;

@@ -318,9 +318,8 @@ namespace SymeVik.ViewModels
                     }
                     else
                     {
-                        // An existing item with zero or negative stock is refused, even when the
-                        // item does not track stock.
-                        if (itemModel.Quantity <= 0)
+                        // An existing stock-tracked item with zero or negative stock is refused.
+                        if (itemModel.StockTracking && itemModel.Quantity <= 0)
                         {
                             throw new Exception(Language.DoNotHaveEnoughItemInStock);
                         }
@@ -417,18 +416,18 @@ namespace SymeVik.ViewModels
                                     i => i.ItemId == item.ItemId);
                             }
                         }
+
+                        // The success message and the navigation to the menu run only once the
+                        // invoice has been saved.
+                        App.ToastMessage(Language.SuccessfullySubmitted,
+                                   MessageType.Success);
+                        App.LoadPage(null, "Menu");
                     }
                     catch(Exception ex)
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
                 }
-
-                // The success message and the navigation to the menu still run when SaveOrder
-                // returns false or when the inner invoice save failed.
-                App.ToastMessage(Language.SuccessfullySubmitted,
-                           MessageType.Success);
-                App.LoadPage(null, "Menu");
             }
             catch (Exception ex)
             {

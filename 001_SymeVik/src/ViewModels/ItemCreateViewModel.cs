@@ -58,8 +58,10 @@ namespace SymeVik.ViewModels
                     Taxes = db.Select<Tax>(t => t.Enable == true);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                App.ToastMessage(ex.Message, MessageType.Error);
+                LogHelper.WriteLog(this.GetType(), ex.Message);
                 Categories = new List<Category>();
                 Sizes = new List<Dictionary>();
                 Colors = new List<Dictionary>();

@@ -52,8 +52,9 @@ namespace SymeVik.ViewModels
                     Suppliers = conn.Select<Contacts>(c => c.ContactsType == ContactsType.Supplier);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(this.GetType(), ex.Message);
                 // If the lookups fail to load, the lists are left empty so the "All" entries below
                 // can still be inserted.
                 Categories = new List<Category>();

@@ -41,8 +41,9 @@ namespace SymeVik.ViewModels
                     Categories = conn.Select<Category>(c => c.StoreId == App.loginInfo.StoreId);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(this.GetType(), ex.Message);
                 Categories = new List<Category>();
             }
 
@@ -112,15 +113,15 @@ namespace SymeVik.ViewModels
                     {
                         conn.Delete<Item>(v => v.ItemId == SelectedItem.ItemId);
                     }
+
+                    // Remove from list
+                    Items.Remove(SelectedItem);
+                    SelectedItem = null;
                 }
                 catch (Exception ex)
                 {
                     App.ToastMessage(ex.Message, MessageType.Error);
                 }
-
-                // Remove from list
-                Items.Remove(SelectedItem);
-                SelectedItem = null;
             }));
 
         private DelegateCommand<object> _EditSelectedCommand;

@@ -81,8 +81,8 @@ namespace SymeVik.ViewModels
                 using (IDbConnection db = App.dbFactory.Open())
                 {
                     // Update relies on the id loaded in the constructor; with the blank fallback
-                    // Employee there is no existing row to match.
-                    db.Update(User);
+                    // Employee there is no existing row to match, which is shown as an error.
+                    if (db.Update(User) == 0) throw new Exception(Language.Error);
                 }
 
                 App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success);

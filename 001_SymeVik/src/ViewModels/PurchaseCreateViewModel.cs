@@ -38,8 +38,9 @@ namespace SymeVik.ViewModels
                     Suppliers = db.Select(q);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(this.GetType(), ex.Message);
                 // If the supplier query fails, the list still gets built so the "Other" entry
                 // below is always present.
                 this.Suppliers = new List<Contacts>();

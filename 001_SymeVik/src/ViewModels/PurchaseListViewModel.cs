@@ -59,8 +59,9 @@ namespace SymeVik.ViewModels
                     Users = db.Select<Employee>(c => c.StoreId == App.loginInfo.StoreId);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(this.GetType(), ex.Message);
                 Users = new List<Employee>();
             }
             // The "All" entry with id 0 is always first, even when loading failed.
@@ -141,15 +142,13 @@ namespace SymeVik.ViewModels
                         {
                             db.Delete<Model.Purchase>(v => v.PurchaseId == SelectedItem.PurchaseId);
                         }
+                        Items.Remove(SelectedItem);
+                        SelectedItem = null;
                     }
                     catch (Exception ex)
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
-                    // The row is removed from the list even if the database delete failed, so the
-                    // list can show fewer rows than the database holds.
-                    Items.Remove(SelectedItem);
-                    SelectedItem = null;
                 }));
             }
         }

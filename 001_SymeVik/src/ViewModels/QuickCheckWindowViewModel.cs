@@ -59,6 +59,8 @@ namespace SymeVik.ViewModels
             {
                 Categories = new List<Category>();
                 Taxes = new List<Tax>();
+                // The window cannot be built without categories; the caller shows and logs the error.
+                throw;
             }
             RaisePropertyChanged("Categories");
             RaisePropertyChanged("Taxes");

@@ -248,11 +248,12 @@ namespace SymeVik.ViewModels
                 {
                     // The lookup is limited to the logged-in store, so invoices from other stores
                     // are not found.
-                    this.PaidOrder = dbConn.Single<Order>(c => c.InvoiceNo == invoiceNo && c.StoreId == App.loginInfo.StoreId);
-                    // On a missing order, PaidOrder is left null and PaidOrderItems keeps its
-                    // previous contents.
-                    if (this.PaidOrder == null) { throw new Exception(SymeVik.Languages.Language.TheOrderDoesNotExists); }
+                    var paidOrder = dbConn.Single<Order>(c => c.InvoiceNo == invoiceNo && c.StoreId == App.loginInfo.StoreId);
+                    // On a missing order, PaidOrder and PaidOrderItems keep their previous
+                    // contents, so PaidOrder is never null.
+                    if (paidOrder == null) { throw new Exception(SymeVik.Languages.Language.TheOrderDoesNotExists); }
 
+                    this.PaidOrder = paidOrder;
                     this.PaidOrder.Store = dbConn.SingleById < Store>(this.PaidOrder.StoreId)?.Name;
                     this.PaidOrderItems = dbConn.LoadSelect<OrderItem>(c => c.OrderId == this.PaidOrder.OrderId);
                 }

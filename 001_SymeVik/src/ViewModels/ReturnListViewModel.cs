@@ -49,9 +49,6 @@ namespace SymeVik.ViewModels
         public DelegateCommand<object> SearchCommand =>
             _SearchCommand ?? (_SearchCommand = new DelegateCommand<object>(x =>
             {
-                if (string.IsNullOrEmpty(InvoiceNo))
-                    return;
-
                 Page = 1;
                 LoadReturn(StartDate, EndDate, InvoiceNo);
             }));
@@ -93,14 +90,13 @@ namespace SymeVik.ViewModels
             int take = (page - 1) * skip;
             try
             {
-                // With the strict comparisons below, rows are kept from just after midnight of the
-                // day before startDate through the end of endDate's day.
-                startDate = startDate.AddDays(-1).Date;
+                // Rows are kept from midnight of startDate through the end of endDate's day.
+                startDate = startDate.Date;
                 endDate = endDate.AddDays(1).Date;
                 using (var db = App.dbFactory.Open())
                 {
                     var q = db.From<OrderReturn>()
-                       .Where(o => o.Date > startDate && o.Date < endDate)
+                       .Where(o => o.Date >= startDate && o.Date < endDate)
                        .OrderByDescending(m => m.OrderReturnId);
                     if (!String.IsNullOrWhiteSpace(InvoiceNo))
                         q.And(v => v.InvoiceNo == InvoiceNo);

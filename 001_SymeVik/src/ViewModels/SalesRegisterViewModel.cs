@@ -192,8 +192,8 @@ namespace SymeVik.ViewModels {
                     {
                         Items.Clear();
                         Order = new Order() { InvoiceNo = OrderHelper.GenerateInvoiceNo() };
+                        App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success);
                     }
-                    App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success);
                 }
                 catch (Exception ex)
                 {
@@ -229,8 +229,8 @@ namespace SymeVik.ViewModels {
 
                         Items.Clear();
                         Order = new Order() { InvoiceNo = OrderHelper.GenerateInvoiceNo() };
+                        App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success);
                     }
-                    App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success);
                 }
                 catch (Exception ex)
                 {

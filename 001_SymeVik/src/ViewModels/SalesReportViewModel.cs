@@ -179,18 +179,16 @@ namespace SymeVik.ViewModels
                     {
                         using (IDbConnection conn = App.dbFactory.Open())
                         {
-                            // If the delete throws, the error is shown, but the row is still
-                            // removed from the visible list below.
                             conn.Delete<Order>(v => v.OrderId == SelectedItem.OrderId);
                         }
+
+                        Items.Remove(SelectedItem);
+                        SelectedItem = null;
                     }
                     catch (Exception ex)
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
-
-                    Items.Remove(SelectedItem);
-                    SelectedItem = null;
                 }
                 ));
             }
@@ -204,16 +202,15 @@ namespace SymeVik.ViewModels
 
             try
             {
-                // Both bounds are widened by a day and truncated to midnight, then compared
-                // strictly. Example: start 10 Mar 14:00 gives s = 9 Mar 00:00, so anything after 9
-                // Mar midnight matches, including late 9 Mar. End 20 Mar 09:00 gives e = 21 Mar
-                // 00:00, so all of 20 Mar is included.
-                DateTime s = startDate.AddDays(-1).Date;
+                // The range runs from the start day's midnight up to, but not including, the
+                // midnight after the end day. Example: start 10 Mar 14:00 gives s = 10 Mar 00:00.
+                // End 20 Mar 09:00 gives e = 21 Mar 00:00, so all of 20 Mar is included.
+                DateTime s = startDate.Date;
                 DateTime e = endDate.AddDays(1).Date;
 
                 using (IDbConnection dbConnection = App.dbFactory.OpenDbConnection())
                 {
-                    var q = dbConnection.From<Order>().Where(o => o.Date > s && o.Date < e)
+                    var q = dbConnection.From<Order>().Where(o => o.Date >= s && o.Date < e)
                             .OrderByDescending(m => m.OrderId);
 
                     if (!string.IsNullOrWhiteSpace(keywords))
@@ -470,8 +467,7 @@ namespace SymeVik.ViewModels
                                 // stock changed.
                                 using (IDbTransaction t = conn.OpenTransaction())
                                 {
-                                    Order.OrderStatus = OrderStatus.Cancelled;
-                                    conn.Update(Order);
+                                    conn.UpdateOnly(new Order { OrderStatus = OrderStatus.Cancelled }, v => v.OrderStatus, v => v.OrderId == Order.OrderId);
 
                                     foreach (var item in Items)
                                     {
@@ -488,6 +484,9 @@ namespace SymeVik.ViewModels
 
                                     t.Commit();
                                 }
+
+                                // The local copy is marked only once the cancel is committed.
+                                Order.OrderStatus = OrderStatus.Cancelled;
                             }
                         }
                         catch (Exception ex)

@@ -47,8 +47,10 @@ namespace SymeVik.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                App.ToastMessage(ex.Message, MessageType.Error);
+                LogHelper.WriteLog(this.GetType(), ex.Message);
                 Stores = new List<Store>();
                 Warehouses = new List<Warehouse>();
                 Terminals = new List<Terminal>();
@@ -89,15 +91,13 @@ namespace SymeVik.ViewModels
                             // delete rows
                             db.Delete<Store>(v => v.StoreId == store.StoreId);
                         }
+                        Stores = Stores.Where(v => v != store).ToList();
+                        RaisePropertyChanged("Stores");
                     }
                     catch (Exception ex)
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
-                    // The row is removed from the list even when the delete threw, so after an
-                    // error the list can differ from the database.
-                    Stores = Stores.Where(v => v != store).ToList();
-                    RaisePropertyChanged("Stores");
                 }));
             }
         }
@@ -132,13 +132,13 @@ namespace SymeVik.ViewModels
                             // delete rows
                             db.Delete<Warehouse>(v => v.WarehouseId == warehouse.WarehouseId);
                         }
+                        Warehouses = Warehouses.Where(v => v != warehouse).ToList();
+                        RaisePropertyChanged("Warehouses");
                     }
                     catch (Exception ex)
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
-                    Warehouses = Warehouses.Where(v => v != warehouse).ToList();
-                    RaisePropertyChanged("Warehouses");
                 }));
             }
         }
@@ -173,13 +173,13 @@ namespace SymeVik.ViewModels
                             // delete rows 
                             db.Delete<Terminal>(v => v.TerminalId == terminal.TerminalId);
                         }
+                        Terminals = Terminals.Where(v => v != terminal).ToList();
+                        RaisePropertyChanged("Terminals");
                     }
                     catch (Exception ex)
                     {
                         App.ToastMessage(ex.Message, MessageType.Error);
                     }
-                    Terminals = Terminals.Where(v => v != terminal).ToList();
-                    RaisePropertyChanged("Terminals");
                 }));
             }
         }

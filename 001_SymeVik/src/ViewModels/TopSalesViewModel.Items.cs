@@ -16,13 +16,13 @@ namespace SymeVik.ViewModels
 		/// </summary>
 		internal List<SymeVik.Report.SalesTop> GetSalesTopsByItem(DateTime fromDateTime, DateTime toDateTime, int categoryId, int top)
 		{
-			DateTime dt = fromDateTime.AddDays(-1.0).Date;
+			DateTime dt = fromDateTime.Date;
 			DateTime date = toDateTime.AddDays(1.0).Date;
 			try
 			{
 				using (IDbConnection conn = App.dbFactory.Open())
 				{
-					SqlExpression<SymeVik.Model.OrderItem> query = conn.From<SymeVik.Model.OrderItem>().Where((SymeVik.Model.OrderItem o) => o.Date > dt && o.Date < date);
+					SqlExpression<SymeVik.Model.OrderItem> query = conn.From<SymeVik.Model.OrderItem>().Where((SymeVik.Model.OrderItem o) => o.Date >= dt && o.Date < date);
 					if (categoryId > 0)
 					{
 						query.And((SymeVik.Model.OrderItem o) => o.CategoryId == categoryId);

@@ -134,10 +134,9 @@ namespace SymeVik.ViewModels
 
 		private List<SymeVik.Report.SalesTop> GetSalesTopsByCategory(DateTime fromDateTime, DateTime toDateTime)
 		{
-			// Both bounds are exclusive and cut to midnight. For a start on day D at 14:00 and an
-			// end on day E, rows match strictly after midnight of D-1 and strictly before midnight
-			// of E+1.
-			DateTime dt = fromDateTime.AddDays(-1.0).Date;
+			// Both bounds are cut to midnight. For a start on day D at 14:00 and an end on day E,
+			// rows match from midnight of D and strictly before midnight of E+1.
+			DateTime dt = fromDateTime.Date;
 			DateTime date = toDateTime.AddDays(1.0).Date;
 			try
 			{
@@ -145,7 +144,7 @@ namespace SymeVik.ViewModels
 				{
 					// Only quantity, subtotal and item id are fetched; the other OrderItem fields
 					// stay at their defaults.
-					SqlExpression<SymeVik.Model.OrderItem> query = conn.From<SymeVik.Model.OrderItem>().Where((SymeVik.Model.OrderItem o) => o.Date > dt && o.Date < date).Select((SymeVik.Model.OrderItem e) => new
+					SqlExpression<SymeVik.Model.OrderItem> query = conn.From<SymeVik.Model.OrderItem>().Where((SymeVik.Model.OrderItem o) => o.Date >= dt && o.Date < date).Select((SymeVik.Model.OrderItem e) => new
 					{
 						Quantity = e.Quantity,
 						Subtotal = e.Subtotal,

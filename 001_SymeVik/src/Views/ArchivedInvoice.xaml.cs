@@ -52,11 +52,13 @@ namespace SymeVik.Views
                 var streamInfo = Application.GetResourceStream(new Uri(@"pack://application:,,,/Resources/PrintTemplate/InvoiceDefault.xaml"));
                 // Rewinding the stream means reading begins at the first byte of the template.
                 streamInfo.Stream.Position = 0;
-                StreamReader reader = new StreamReader(streamInfo.Stream, System.Text.Encoding.UTF8);
-                string _XamlContents = reader.ReadToEnd();
-                // The template is rendered against the report panel's DataContext, so its bindings
-                // must match that object's properties.
-                _XamlContents.PrintXamlAsElement(reportPanel.DataContext);
+                using (StreamReader reader = new StreamReader(streamInfo.Stream, System.Text.Encoding.UTF8))
+                {
+                    string _XamlContents = reader.ReadToEnd();
+                    // The template is rendered against the report panel's DataContext, so its bindings
+                    // must match that object's properties.
+                    _XamlContents.PrintXamlAsElement(reportPanel.DataContext);
+                }
             }
             catch (Exception ex)
             {

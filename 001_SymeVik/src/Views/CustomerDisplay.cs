@@ -92,6 +92,8 @@ namespace SymeVik.Views
         void Window_Closing(object sender, CancelEventArgs e)
         {
             App.AppSetting.HasCustomerScreen = false;
+            timerImageChange.Stop();
+            App.messageBus.Unsubscribe(this);
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ namespace SymeVik.Views
     /// </summary>
     public partial class DashboardPage
     {
+        DispatcherTimer timer;
 
         public DashboardPage()
         {
@@ -34,7 +35,7 @@ namespace SymeVik.Views
             try
             {
                 txtGreeting.Text = GetGreeting();
-                DispatcherTimer timer = new DispatcherTimer();
+                timer = new DispatcherTimer();
                 // The clock refreshes once a minute and is not aligned to the minute boundary, so
                 // the shown time can lag by up to 59 seconds.
                 timer.Interval = TimeSpan.FromSeconds(60);
@@ -55,6 +56,12 @@ namespace SymeVik.Views
                 bgImage.ImageSource = new System.Windows.Media.Imaging.BitmapImage(new Uri(imagePath));
             }
             catch { }
+        }
+
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // The next load starts a new timer.
+            timer?.Stop();
         }
 
         void timer_Tick(object sender, EventArgs e)

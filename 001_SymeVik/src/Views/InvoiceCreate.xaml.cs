@@ -45,11 +45,13 @@ namespace SymeVik.Views
         {
             try
             {
-                var XmlTemplete = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/PrintTemplate/InvoiceDefault.xaml")).Stream;
-                XmlTemplete.Position = 0;
+                using (var XmlTemplete = Application.GetResourceStream(new Uri("pack://application:,,,/Resources/PrintTemplate/InvoiceDefault.xaml")).Stream)
+                {
+                    XmlTemplete.Position = 0;
 
-                // Fills the print template with the same DataContext the screen uses.
-                new StreamReader(XmlTemplete, Encoding.UTF8).ReadToEnd().PrintXamlAsElement(reportPanel.DataContext, false);
+                    // Fills the print template with the same DataContext the screen uses.
+                    new StreamReader(XmlTemplete, Encoding.UTF8).ReadToEnd().PrintXamlAsElement(reportPanel.DataContext, false);
+                }
             }
             catch (Exception ex)
             {
@@ -177,10 +179,11 @@ namespace SymeVik.Views
             _offsetY = position.Y - newMargin;
             resortRowPopup.Visibility = Visibility.Visible;
 
-            // The row leaves the collection for the whole drag; only the button-up handler puts it
-            // back, so a drag that ends elsewhere leaves the row out of the list.
+            // The row leaves the collection for the whole drag; the floating row holds the mouse
+            // capture, so its button-up handler puts it back wherever the button is released.
             _vm.Items.Remove(_item);
             _dragAction = true;
+            resortRowPopup.CaptureMouse();
         }
 
         private void BtnSort_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -215,6 +218,7 @@ namespace SymeVik.Views
                 }
                 _vm.Items.Insert(i, _item);
                 _dragAction = false;
+                resortRowPopup.ReleaseMouseCapture();
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -19,7 +20,7 @@ namespace SymeVik.Views
         {
             InitializeComponent();
             Number = n;
-            numberBox.Text = Number.ToString();
+            numberBox.Text = Number.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -38,7 +39,7 @@ namespace SymeVik.Views
                 {
                     numberBox.Text = str;
                 }
-                else
+                else if (str != "." || !numberBox.Text.Contains("."))
                 {
                     numberBox.Text += str;
                 }
@@ -51,9 +52,9 @@ namespace SymeVik.Views
         private void btnPM_Click(object sender, RoutedEventArgs e)
         {
             // Reformatting through double drops a trailing dot, so "12." becomes "-12".
-            double.TryParse(numberBox.Text, out double number);
+            double.TryParse(numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number);
             number = -number;
-            numberBox.Text = number.ToString();
+            numberBox.Text = number.ToString(CultureInfo.InvariantCulture);
         }
 
         private void btnClean_Click(object sender, RoutedEventArgs e)
@@ -157,7 +158,7 @@ namespace SymeVik.Views
         /// </summary>
         private void Submit()
         {
-            double.TryParse(numberBox.Text, out Number);
+            double.TryParse(numberBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out Number);
             // Setting DialogResult ends ShowDialog with true, which callers can use to tell OK
             // apart from closing the window.
             Window.GetWindow(this).DialogResult = true;

@@ -254,6 +254,7 @@ namespace SymeVik.Views
             // Drops the previous preview package so the URI can be registered again on each
             // rebuild.
             PackageStore.RemovePackage(xpsUrl);
+            Package oldPackage = package;
             MemoryStream ms = new MemoryStream();
             package = Package.Open(ms, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             PackageStore.AddPackage(xpsUrl, package);
@@ -278,6 +279,7 @@ namespace SymeVik.Views
 
                
                 PreviewD.Document = xpsDocument.GetFixedDocumentSequence();
+                oldPackage?.Close();
             }
             catch (Exception ex)
             {
@@ -466,10 +468,11 @@ namespace SymeVik.Views
                 else
                     printTicket.PageOrientation = PageOrientation.Landscape;
 
-                // Indexes capabilities by combo position. That assumes both lists line up, which
-                // breaks when nameless sizes were skipped or a fallback entry was added.
-                if (printQueue.GetPrintCapabilities().PageMediaSizeCapability.Count > 0)
-                    printTicket.PageMediaSize = printQueue.GetPrintCapabilities().PageMediaSizeCapability[sizeComboBox.SelectedIndex];
+                // Sizes are matched by name, because nameless sizes are left out of the combo and
+                // a fallback entry may have been added, so positions need not line up.
+                var pageMediaSize = printQueue.GetPrintCapabilities().PageMediaSizeCapability.FirstOrDefault(c => c != null && c.PageMediaSizeName.ToString() == (sizeComboBox.SelectedItem as ComboBoxItem)?.Content.ToString());
+                if (pageMediaSize != null)
+                    printTicket.PageMediaSize = pageMediaSize;
 
                 if (printQueue.GetPrintCapabilities().PageMediaTypeCapability.Count > 0)
                     printTicket.PageMediaType = printQueue.GetPrintCapabilities().PageMediaTypeCapability[typeComboBox.SelectedIndex];

@@ -49,10 +49,10 @@ private void Print_Click(object sender, RoutedEventArgs e)
         {
             var wpfPrinting = new WpfPrinting();
             var orders = new List<Order>();
-            // The picker dates are widened by a day each way and compared strictly, so the range
-            // covers every time on both selected days; with no date chosen, today is used.
-            // Example: 3 to 5 March gives Date > 2 March 00:00 and Date < 6 March 00:00.
-            var fromDate = (startDate.SelectedDate ?? DateTime.Now).AddDays(-1).Date;
+            // The range runs from the start day's midnight up to the midnight after the end day, so
+            // it covers every time on both selected days; with no date chosen, today is used.
+            // Example: 3 to 5 March gives Date >= 3 March 00:00 and Date < 6 March 00:00.
+            var fromDate = (startDate.SelectedDate ?? DateTime.Now).Date;
             var toDate = (endDate.SelectedDate ?? DateTime.Now).AddDays(1).Date;
 
             try
@@ -61,7 +61,7 @@ private void Print_Click(object sender, RoutedEventArgs e)
                 {
                     // Only completed orders of the logged-in store are reported, ordered by
                     // OrderId so printed rows keep a stable sequence.
-                    var q = dbconn.From<Order>().Where(o => o.Date > fromDate && o.Date < toDate && 
+                    var q = dbconn.From<Order>().Where(o => o.Date >= fromDate && o.Date < toDate && 
                         o.StoreId == App.loginInfo.StoreId && o.OrderStatus == OrderStatus.Completed).OrderBy(m => m.OrderId);
 
                     if (!string.IsNullOrWhiteSpace(keywords.Text))
@@ -172,12 +172,12 @@ private void ExportExcelButton_Click(object sender, RoutedEventArgs e)
             {
                 // Same query and totals as printing, so the exported file matches the printed
                 // report.
-                var fromDate = (startDate.SelectedDate ?? DateTime.Now).AddDays(-1).Date;
+                var fromDate = (startDate.SelectedDate ?? DateTime.Now).Date;
                 var toDate = (endDate.SelectedDate ?? DateTime.Now).AddDays(1).Date;
                 List<Order> orders = new List<Order>();
                 using (var dbconn = App.dbFactory.Open())
                 {
-                    var q = dbconn.From<Order>().Where(o => o.Date > fromDate && o.Date < toDate &&
+                    var q = dbconn.From<Order>().Where(o => o.Date >= fromDate && o.Date < toDate &&
                         o.StoreId == App.loginInfo.StoreId && o.OrderStatus == OrderStatus.Completed).OrderBy(m => m.OrderId);
 
                     if (!string.IsNullOrWhiteSpace(keywords.Text))

@@ -42,7 +42,7 @@ namespace SymeVik.Views
                 using (IDbConnection db = App.dbFactory.OpenDbConnection())
                 {
                     // The window covers today's local date, from midnight up to the next midnight.
-                    var q = db.From<Order>().Where(o => o.CreateDate > fromDate && o.CreateDate < toDate).OrderByDescending(m => m.OrderId);
+                    var q = db.From<Order>().Where(o => o.CreateDate >= fromDate && o.CreateDate < toDate).OrderByDescending(m => m.OrderId);
                     // LoadSelect also loads referenced data, which is how each order's Taxes list
                     // is filled.
                     report = db.LoadSelect(q);
