@@ -1,5 +1,5 @@
 // Stand-in for the Dsafa.WpfColorPicker package, which no registry serves: the colour picker
-// that Views/barcodemaker.xaml.cs opens, handed on to the WinForms ColorDialog.
+// that Views/BarcodeMaker.xaml.cs opens, handed on to the WinForms ColorDialog.
 using System.Windows.Media;
 
 namespace Dsafa.WpfColorPicker

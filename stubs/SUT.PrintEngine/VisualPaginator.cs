@@ -1,5 +1,5 @@
 // Stand-in for the SUT.PrintEngine package, which no registry serves: the paginators that
-// Views/barcodemaker.xaml.cs builds and Views/PrintWindow.xaml.cs rebuilds at another page size,
+// Views/BarcodeMaker.xaml.cs builds and Views/PrintWindow.xaml.cs rebuilds at another page size,
 // written from those calls.
 using System;
 using System.Windows;

@@ -17,7 +17,7 @@ using System.Windows.Xps.Packaging;
 namespace SymeVik.Views
 {
     /// <summary>
-    /// Interaction logic for barcodemaker.xaml
+    /// Interaction logic for BarcodeMaker.xaml
     /// </summary>
     public partial class BarcodeMaker : Page
     {

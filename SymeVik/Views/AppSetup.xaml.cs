@@ -16,7 +16,7 @@ using System.Drawing.Printing;
 namespace SymeVik.Views
 {
     /// <summary>
-    /// Interaction logic for appsetup.xaml
+    /// Interaction logic for AppSetup.xaml
     /// </summary>
     public partial class AppSetup : Window
     {
