@@ -14,35 +14,35 @@ namespace SymeVik.Model {
         /// <summary>
         /// Mới đặt hàng
         /// </summary>
-        Ordering = 0 + 1,
+        Ordering = 1,
         /// <summary>
         /// Hoàn thành danh sách các món
         /// </summary>
-        Pended = 0 + 2,
+        Pended = 2,
         /// <summary>
         /// Bếp xác nhận đã nhận order
         /// </summary>
-        Accepted = 0 + 4,
+        Accepted = 4,
         /// <summary>
         /// Đang chuyển sẽ phục vụ
         /// </summary>
-        Delivering = 0 + 7,
+        Delivering = 7,
         /// <summary>
         /// Chuyển tới trù
         /// </summary>
-        Delivered = 0 + 8,
+        Delivered = 8,
         /// <summary>
         /// Hoàn thành
         /// </summary>
-        Completed = 0 + 9,
+        Completed = 9,
         /// <summary>
         /// từ chối phục vụ
         /// </summary>
-        Cancelled = 0 + 20 + 1,
+        Cancelled = 21,
         /// <summary>
         /// trả lại
         /// </summary>
-        Return = 0 + 20 + 2
+        Return = 22
     }
 
     /// <summary>
@@ -59,9 +59,9 @@ namespace SymeVik.Model {
 
     [EnumAsInt]
     public enum StockStatus {
-        Enough = 0 + 1,
-        Low = 0 + 2,
-        Out = 0 + 3
+        Enough = 1,
+        Low = 2,
+        Out = 3
     }
 
     /// <summary>
@@ -82,27 +82,27 @@ namespace SymeVik.Model {
         /// <summary>
         /// Dự thảo
         /// </summary>
-        Draft = 0 + 1,
+        Draft = 1,
         /// <summary>
         /// đã thống nhận
         /// </summary>
-        Accepted = 0 + 2,
+        Accepted = 2,
         /// <summary>
         /// đang thanh toán
         /// </summary>
-        Due = 0 + 6,
+        Due = 6,
         /// <summary>
         /// đã thanh toán
         /// </summary>
-        Paid = 0 + 8,
+        Paid = 8,
         /// <summary>
         /// đã hoàn thành lưu vào lịch sử
         /// </summary>
-        Archived = 0 + 9,
+        Archived = 9,
         /// <summary>
         /// Same number as the other Cancelled members in this file.
         /// </summary>
-        Cancelled = 0 + 20 + 1
+        Cancelled = 21
     }
 
     /// <summary>
@@ -117,31 +117,31 @@ namespace SymeVik.Model {
         /// <summary>
         /// Mới đặt hàng
         /// </summary>
-        Ordering = 0 + 1,
+        Ordering = 1,
         /// <summary>
         /// Hoàn thành danh sách các món
         /// </summary>
-        Pended = 0 + 2,
+        Pended = 2,
         /// <summary>
         /// Bếp xác nhận đã nhận order
         /// </summary>
-        Accepted = 0 + 4,
+        Accepted = 4,
         /// <summary>
         /// Đang chuyển sẽ phục vụ
         /// </summary>
-        Delivering = 0 + 7,
+        Delivering = 7,
         /// <summary>
         /// Chuyển tới trù
         /// </summary>
-        Delivered = 0 + 8,
+        Delivered = 8,
         /// <summary>
         /// Hoàn thành
         /// </summary>
-        Completed = 0 + 9,
+        Completed = 9,
         /// <summary>
         /// từ chối phục vụ
         /// </summary>
-        Cancelled = 0 + 20 + 1
+        Cancelled = 21
     }
 
     /// <summary>
@@ -155,10 +155,10 @@ namespace SymeVik.Model {
 
     [EnumAsInt]
     public enum DictionaryType {
-        Size = 0 + 1,
-        Color = 0 + 2,
-        Brand = 0 + 3,
-        Expense = 0 + 4
+        Size = 1,
+        Color = 2,
+        Brand = 3,
+        Expense = 4
     }
 
     [EnumAsInt]
@@ -173,7 +173,7 @@ namespace SymeVik.Model {
         /// <summary>
         /// The names begin with letters because an identifier cannot start with a digit.
         /// </summary>
-        mm58 = 0 + 1, mm80 = 0 + 2
+        mm58 = 1, mm80 = 2
     }
 
     [EnumAsInt]
@@ -198,31 +198,31 @@ namespace SymeVik.Model {
         /// <summary>
         /// These numbers are stored, and they have gaps: 1, 4, 6, 8, 10.
         /// </summary>
-        Waiter = 0 + 1,
-        Cashier = 0 + 4, 
-        Manager = 0 + 4 + 2,
-        Admin = 0 + 4 + 4,
-        Super = 0 + 4 + 4 + 2
+        Waiter = 1,
+        Cashier = 4, 
+        Manager = 6,
+        Admin = 8,
+        Super = 10
     }
 
     [EnumAsInt]
     public enum Positon {
-        TopLeft = 0 + 1,
-        TopCenter = 0 + 2,
-        TopRight = 0 + 3,
-        CenterLeft = 0 + 4,
-        Center = 0 + 5,
-        CenterRight = 0 + 6,
-        BottomCenter = 0 + 7,
-        BottomLeft = 0 + 8,
-        BottomRight = 0 + 9
+        TopLeft = 1,
+        TopCenter = 2,
+        TopRight = 3,
+        CenterLeft = 4,
+        Center = 5,
+        CenterRight = 6,
+        BottomCenter = 7,
+        BottomLeft = 8,
+        BottomRight = 9
     }
 
     [EnumAsInt]
     public enum Alignment {
-        Center = 0 + 1,
-        Left = 0 + 2,
-        Right = 0 + 3
+        Center = 1,
+        Left = 2,
+        Right = 3
     }
     [EnumAsInt]
     public enum RowTag {
@@ -230,10 +230,10 @@ namespace SymeVik.Model {
         /// OnlyLine is 9, which leaves 4 to 8 unused.
         /// </summary>
         Nomal = 0,
-        Subtotal = 0 + 1,
-        Tax = 0 + 2,
-        Total = 0 + 3,
-        OnlyLine = 0 + 9
+        Subtotal = 1,
+        Tax = 2,
+        Total = 3,
+        OnlyLine = 9
     }
     [EnumAsInt]
     public enum ProfitType {
@@ -243,20 +243,20 @@ namespace SymeVik.Model {
     }
     [EnumAsInt]
     public enum TaxType {
-        Fixed = 0 + 1,
-        Percentage = 0 + 2,
+        Fixed = 1,
+        Percentage = 2,
     }
     [EnumAsInt]
     public enum CheckStatus {
-        In = 0 + 1,
-        Check = 0 + 2,
-        Out = 0 + 3
+        In = 1,
+        Check = 2,
+        Out = 3
     }
     [EnumAsInt]
     public enum PrinterLabelType {
-        Item = 0 + 1,
-        OrderItem = 0 + 2,
-        Shipping = 0 + 3
+        Item = 1,
+        OrderItem = 2,
+        Shipping = 3
     }
     [EnumAsInt]
     public enum DataGridPrintWidthType {
