@@ -40,7 +40,7 @@ namespace SymeVik.ViewModels
         {
             BarcodePrinting = new BarcodePrinting()
             {
-                EncodeType = BarcodeLib.TYPE.UPCA
+                EncodeType = TYPE.UPCA
             };
         }
 
@@ -119,8 +119,8 @@ namespace SymeVik.ViewModels
                                 // Colours are HTML colour strings; an unparseable value throws
                                 // here and is reported by the toast below, leaving the old
                                 // preview.
-                                var backcolor = System.Drawing.ColorTranslator.FromHtml(BarcodePrinting.BackColor);
-                                var forecolor = System.Drawing.ColorTranslator.FromHtml(BarcodePrinting.ForeColor);
+                                var backcolor = ColorTranslator.FromHtml(BarcodePrinting.BackColor);
+                                var forecolor = ColorTranslator.FromHtml(BarcodePrinting.ForeColor);
 
                                 barcodeImage = barcode.Encode(BarcodePrinting.EncodeType,
                                     BarcodePrinting.Code,

@@ -50,7 +50,7 @@ namespace SymeVik.ViewModels
                         // lookup, so differing case or spaces do not slip past the equality check.
                         Contacts.EmailAddress = Contacts.EmailAddress.Trim().ToLower();
 
-                        if (!Helper.Common.IsValidEmail(Contacts.EmailAddress))
+                        if (!Common.IsValidEmail(Contacts.EmailAddress))
                         {
                             throw new Exception(Language.TheEmailAddressIsInvalid);
                         }
@@ -72,7 +72,7 @@ namespace SymeVik.ViewModels
                                 Contacts.CreateDate = now;
                                 Contacts.UpdateDate = now;
 
-                                Contacts.ContactsId = System.Convert.ToInt32(db.Insert(Contacts, true));
+                                Contacts.ContactsId = Convert.ToInt32(db.Insert(Contacts, true));
                             }
                             else
                             {
@@ -81,12 +81,12 @@ namespace SymeVik.ViewModels
                             }
                         }
 
-                        App.ToastMessage(Language.SuccessfullySubmitted, Model.MessageType.Success);
+                        App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success);
                         App.LoadPage(null, "Menu");
                     }
                     catch (Exception ex)
                     {
-                        App.ToastMessage(ex.Message, Model.MessageType.Error);
+                        App.ToastMessage(ex.Message, MessageType.Error);
                         LogHelper.WriteLog(this.GetType(), ex.Message);
                     }
                 }));
@@ -121,7 +121,7 @@ namespace SymeVik.ViewModels
             }
             catch (Exception ex)
             {
-                App.ToastMessage(ex.Message, Model.MessageType.Error);
+                App.ToastMessage(ex.Message, MessageType.Error);
             }
 
             // Reached only through the catch, so a database error blocks the save as if the
@@ -144,7 +144,7 @@ namespace SymeVik.ViewModels
             }
             catch (Exception ex)
             {
-                App.ToastMessage(ex.Message, Model.MessageType.Error);
+                App.ToastMessage(ex.Message, MessageType.Error);
             }
             if (Contacts == null)
             {

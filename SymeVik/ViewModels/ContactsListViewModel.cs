@@ -172,7 +172,7 @@ namespace SymeVik.ViewModels
             }
         }
 
-        internal void LoadItems(DateTime startDate, DateTime endDate, string keywords ="",ContactsType customerType = ContactsType.All, int page = 1)
+        internal void LoadItems(DateTime startDate, DateTime endDate, string keywords ="",ContactsType contactsType = ContactsType.All, int page = 1)
         {
             int pageSize = 30;
             // The page is one-based, so page 3 skips 60 rows.
@@ -195,9 +195,9 @@ namespace SymeVik.ViewModels
 
                     // ContactsType.All is taken as the zero value of the enum, meaning no type
                     // filter.
-                    if(customerType > 0)
+                    if(contactsType > ContactsType.All)
                     {
-                        q.And(c => c.ContactsType == customerType);
+                        q.And(c => c.ContactsType == contactsType);
                     }
 
                     

@@ -69,7 +69,7 @@ namespace SymeVik.ViewModels
                             }
                         }
 
-                        App.ToastMessage(Language.SuccessfullySubmitted, Model.MessageType.Success); 
+                        App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success); 
 
                         // Navigation happens only after a successful save; any failure keeps the
                         // user on this page.
@@ -77,7 +77,7 @@ namespace SymeVik.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        App.ToastMessage(ex.Message, Model.MessageType.Error);
+                        App.ToastMessage(ex.Message, MessageType.Error);
                         LogHelper.WriteLog(this.GetType(), ex.Message);
                     }
                 }));
@@ -117,7 +117,7 @@ namespace SymeVik.ViewModels
             }
             catch (Exception ex)
             {
-                App.ToastMessage(ex.Message, Model.MessageType.Error);
+                App.ToastMessage(ex.Message, MessageType.Error);
             }
 
             // Both properties are plain auto-properties, so the view only sees the replaced

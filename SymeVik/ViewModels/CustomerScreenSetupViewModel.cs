@@ -95,7 +95,7 @@ namespace SymeVik.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        App.ToastMessage(ex.Message, Model.MessageType.Error);
+                        App.ToastMessage(ex.Message, MessageType.Error);
                     }
                 }));
             }
@@ -125,11 +125,11 @@ namespace SymeVik.ViewModels
                                 db.Update(CustomerScreen);
                             }
                         }
-                        App.ToastMessage(Language.SuccessfullySubmitted, Model.MessageType.Success);
+                        App.ToastMessage(Language.SuccessfullySubmitted, MessageType.Success);
                     }
                     catch (Exception ex)
                     {
-                        App.ToastMessage(ex.Message, Model.MessageType.Error);
+                        App.ToastMessage(ex.Message, MessageType.Error);
                         LogHelper.WriteLog(GetType(), ex.Message);
                     }
                 }));

@@ -45,8 +45,8 @@ namespace SymeVik.Views
             Grid gridPrint = printGrid;
             // Printing shrinks the grid by 68 units on each axis, which is the 34-unit left and
             // top offset below plus an equal margin on the far sides.
-            gridPrint.Width = paperSize.Width - (0.5 * 136.0);
-            gridPrint.Height = paperSize.Height - (0.5 * 136.0);
+            gridPrint.Width = paperSize.Width - 68;
+            gridPrint.Height = paperSize.Height - 68;
             // The grid is detached from the scroll viewer first because a WPF element can have
             // only one parent before it is added to the FixedPage.
             printScrollViewer.Content = null;

@@ -15,7 +15,7 @@ namespace SymeVik.Views
     public partial class ContactsCreate : Page
     {
         ContactsCreateViewModel _vm;
-        public ContactsCreate(int id = 0, ContactsType type = SymeVik.Model.ContactsType.Customer)
+        public ContactsCreate(int id = 0, ContactsType type = ContactsType.Customer)
         {
             InitializeComponent();
             
