@@ -57,10 +57,10 @@ namespace SymeVik
 
         protected override Window CreateShell()
         {
-            var paName = Application.ResourceAssembly?.GetName().Name;
+            var assemblyName = Application.ResourceAssembly?.GetName().Name;
             // The mutex is named after the assembly and owned from creation. A second instance
             // finds it taken and asks the application to shut down.
-            Mutex = new System.Threading.Mutex(true, paName, out bool isNew);
+            Mutex = new System.Threading.Mutex(true, assemblyName, out bool isNew);
             if (!isNew)
             {
                 Application.Current.Shutdown();
@@ -70,33 +70,33 @@ namespace SymeVik
             // [HandleOnUIThread] handlers run synchronously on the UI dispatcher, whatever thread publishes.
             messageBus = new MessageBus(action => Dispatcher.Invoke(DispatcherPriority.Normal, action));
 
-            _appDataPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SoftwareName);
+            _appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SoftwareName);
             if (!Directory.Exists(_appDataPath))
                 Directory.CreateDirectory(_appDataPath);
-            string pathSetting = System.IO.Path.Combine(_appDataPath, "Store");
+            string pathSetting = Path.Combine(_appDataPath, "Store");
             if (!Directory.Exists(pathSetting))
                 Directory.CreateDirectory(pathSetting);
-            pathSetting = System.IO.Path.Combine(_appDataPath, "User");
+            pathSetting = Path.Combine(_appDataPath, "User");
             if (!Directory.Exists(pathSetting))
                 Directory.CreateDirectory(pathSetting);
-            pathSetting = System.IO.Path.Combine(_appDataPath, "Product");
+            pathSetting = Path.Combine(_appDataPath, "Product");
             if (!Directory.Exists(pathSetting))
                 Directory.CreateDirectory(pathSetting);
-            pathSetting = System.IO.Path.Combine(_appDataPath, "LabelTemplate");
+            pathSetting = Path.Combine(_appDataPath, "LabelTemplate");
             if (!Directory.Exists(pathSetting))
                 Directory.CreateDirectory(pathSetting);
-            pathSetting = System.IO.Path.Combine(_appDataPath, "Document");
+            pathSetting = Path.Combine(_appDataPath, "Document");
             if (!Directory.Exists(pathSetting))
                 Directory.CreateDirectory(pathSetting);
 
-            string pathLog = System.IO.Path.Combine(_appDataPath, "Log");
+            string pathLog = Path.Combine(_appDataPath, "Log");
             if (!Directory.Exists(pathLog))
                 Directory.CreateDirectory(pathLog);
 
             // Set before Configure runs, so a configuration that refers to the LogFileName
             // property gets the per-user Log folder path.
-            GlobalContext.Properties["LogFileName"] = System.IO.Path.Combine(pathLog, "log.txt");
-            XmlConfigurator.Configure(new FileInfo(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory + "log4net.config")));
+            GlobalContext.Properties["LogFileName"] = Path.Combine(pathLog, "log.txt");
+            XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "log4net.config")));
             AppSetting = new AppSetting();
 
             // Clearing the gestures stops keyboard shortcuts from stepping the page frame back
@@ -168,9 +168,9 @@ namespace SymeVik
                     win.mainPage.Content = page;
                     // The title block lives in the window's template, so it is looked up by name
                     // there. A template without it leaves the title unchanged.
-                    var counterText = win.Template.FindName("navTitle", win) as TextBlock;
-                    if (counterText != null)
-                        counterText.Text = title;
+                    var titleText = win.Template.FindName("navTitle", win) as TextBlock;
+                    if (titleText != null)
+                        titleText.Text = title;
                 }
             }
             catch (Exception ex)
@@ -241,8 +241,8 @@ namespace SymeVik
             {
                 // Culture, currency symbol and the stored culture name are set before the
                 // overrides, so they still change when an override below throws.
-                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
-                Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(uiCulture);
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo(uiCulture);
                 CurrencySymbol = Thread.CurrentThread.CurrentCulture.NumberFormat.CurrencySymbol ?? "$";
                 CurrentCulture = culture;
                 // WPF accepts one metadata override per type and property, so a later call's

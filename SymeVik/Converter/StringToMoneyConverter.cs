@@ -6,22 +6,22 @@ using System.Windows.Data;
 namespace SymeVik.Converter {
     class StringToMoneyConverter : IValueConverter {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-            string _ = "";
+            string digits = "";
             // A null value fails here, since input.Length is read without a check.
             string input = (string)value;
             for (int i = 0; i < input.Length; i++) {
                 char c = input[i];
                 if (c >= '0' && c <= '9')
-                    _ += c.ToString();
+                    digits += c.ToString();
             }
             // Leading zeros are dropped only for up to four digits, e.g. "0050" becomes "50";
             // longer input keeps its zeros and int.Parse never sees it.
-            if (!String.IsNullOrWhiteSpace(_) && _.Length <= 4) {
-                int numeric = int.Parse(_);
-                _ = numeric.ToString();
+            if (!String.IsNullOrWhiteSpace(digits) && digits.Length <= 4) {
+                int numeric = int.Parse(digits);
+                digits = numeric.ToString();
             }
 
-            return _;
+            return digits;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
             string numeric = value.ToString();

@@ -4,8 +4,8 @@ namespace SymeVik.Helper {
     /// </summary>
     public enum CellStyles {
         BoldStyle = 0,
-        NoneStyle = 0 + 1,
-        RightStyle = 0 + 2,
-        BoldAndRightStyle = 0 + 3
+        NoneStyle = 1,
+        RightStyle = 2,
+        BoldAndRightStyle = 3
     }
 }

@@ -83,14 +83,14 @@ namespace SymeVik.Helper
                     store = new Store();
                     // Insert with selectIdentity true, as on the terminal insert below, gives the
                     // id used as the new key.
-                    store.StoreId = Convert.ToInt32(db.Insert<Store>(store, true));
+                    store.StoreId = Convert.ToInt32(db.Insert(store, true));
                 }
 
                 var terminal = db.Single<Terminal>(t => t.StoreId == store.StoreId);
                 if (terminal == null)
                 {
                     terminal = new Terminal { StoreId = store.StoreId, Name = "Terminal1" };
-                    terminal.TerminalId = Convert.ToInt32(db.Insert<Terminal>(terminal, true));
+                    terminal.TerminalId = Convert.ToInt32(db.Insert(terminal, true));
                 }
 
                 // Looked up by username across all stores, so one admin account is shared whatever
@@ -108,21 +108,21 @@ namespace SymeVik.Helper
                         TerminalId = terminal.TerminalId,
                         StoreId = store.StoreId
                     };
-                    db.Insert<Employee>(admin, false);
+                    db.Insert(admin, false);
                 }
                 else
                 {
                     // An existing admin user always gets the Admin role back on every start, so
                     // demoting it through the app does not last.
                     admin.RoleType = RoleType.Admin;
-                    db.Update<Employee>(admin);
+                    db.Update(admin);
                 }
 
                 // Seeds only when the store has no categories at all, so deleting all of them
                 // brings "Default" back on the next start.
                 if (db.Count<Category>(c => c.StoreId == store.StoreId) == 0)
                 {
-                    db.Insert<Category>(new Category { StoreId = store.StoreId, Name = "Default", IsEnabled = true, ProfitType = ProfitType.Regular, Sort = 10 }, false);
+                    db.Insert(new Category { StoreId = store.StoreId, Name = "Default", IsEnabled = true, ProfitType = ProfitType.Regular, Sort = 10 }, false);
                 }
 
                 // Same rule for expense types: the whole list is inserted again only once none of
@@ -202,7 +202,7 @@ namespace SymeVik.Helper
                             DictionaryType=DictionaryType.Expense, IsEnabled=true, Name="WCB", Value="WCB", Sort = 170, StoreId = store.StoreId
                         }
                     };
-                    db.InsertAll<Dictionary>(dictionaries);
+                    db.InsertAll(dictionaries);
                 }
             }
             return true;
@@ -232,7 +232,7 @@ namespace SymeVik.Helper
             }
             catch (Exception ex)
             {
-                Helper.LogHelper.WriteLog(typeof(DatabaseHelper), ex);
+                LogHelper.WriteLog(typeof(DatabaseHelper), ex);
             }
         }
 

@@ -120,7 +120,7 @@ namespace SymeVik.Helper
 					Sheets sheets;
 					SheetData sheetData = new SheetData();
 
-					workbookPart.Workbook.Append(new DocumentFormat.OpenXml.Spreadsheet.Sheets());
+					workbookPart.Workbook.Append(new Sheets());
 
 					sheets = workbookPart.Workbook.GetFirstChild<Sheets>();
 					if (sheets.Elements<Sheet>().Count() > 0)

@@ -23,9 +23,9 @@ namespace SymeVik.Helper
         /// <returns>返回单位为WPF设备无关像素</returns>
         private static Size GetPaperSize()
         {
-            var WPF_3_8 = 96 / 2.54;
-            var width = (int) (A4Width * WPF_3_8 / 10);
-            var height = (int) (A4Height * WPF_3_8 / 10);
+            var pixelsPerCentimeter = 96 / 2.54;
+            var width = (int) (A4Width * pixelsPerCentimeter / 10);
+            var height = (int) (A4Height * pixelsPerCentimeter / 10);
             return new Size(width, height);
         }
 

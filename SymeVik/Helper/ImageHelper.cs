@@ -220,8 +220,8 @@ namespace SymeVik.Helper
             {
                 // The colours must be HTML colour strings such as "#000000" or a named colour.
                 // Anything else throws and is rethrown with only its message.
-                Color backColor = System.Drawing.ColorTranslator.FromHtml(BarcodePrinting.BackColor);
-                Color foreColor = System.Drawing.ColorTranslator.FromHtml(BarcodePrinting.ForeColor);
+                Color backColor = ColorTranslator.FromHtml(BarcodePrinting.BackColor);
+                Color foreColor = ColorTranslator.FromHtml(BarcodePrinting.ForeColor);
 
                 // Generate bar code
                 img = barcode.Encode(
@@ -327,20 +327,20 @@ namespace SymeVik.Helper
                     // A null, empty or all-space name returns null.
                     return originalImage;
                 }
-                var fnos = name.Split(new char[] { ' ' },
+                var words = name.Split(new char[] { ' ' },
                     StringSplitOptions.RemoveEmptyEntries);
-                if (fnos.Length == 0) return originalImage;
+                if (words.Length == 0) return originalImage;
 
                 var initials = "";
-                if (fnos.Length > 1)
+                if (words.Length > 1)
                 {
                     // "Green Tea" gives "GT", "Milk" gives "MI" and "x" gives "X". Only spaces
                     // separate words.
-                    initials = fnos[0].Substring(0, 1) + fnos[1].Substring(0, 1);
+                    initials = words[0].Substring(0, 1) + words[1].Substring(0, 1);
                 }
                 else
                 {
-                    initials = fnos[0].Length > 1 ? fnos[0].Substring(0, 2) : fnos[0].Substring(0, 1);
+                    initials = words[0].Length > 1 ? words[0].Substring(0, 2) : words[0].Substring(0, 1);
                 }
                 initials = initials.ToUpper();
                 Random rand = new Random();

@@ -89,9 +89,9 @@ namespace SymeVik.Helper
         {
             // 96 px per inch / 2.54 gives about 37.8 px per cm. 210 mm gives 21 cm × 37.8 = 793.7,
             // truncated to 793. 297 mm gives 1122.5, truncated to 1122.
-            var WPF_3_8 = 96 / 2.54;
-            var width = (int) (A4Width * WPF_3_8 / 10);
-            var height = (int) (A4Height * WPF_3_8 / 10);
+            var pixelsPerCentimeter = 96 / 2.54;
+            var width = (int) (A4Width * pixelsPerCentimeter / 10);
+            var height = (int) (A4Height * pixelsPerCentimeter / 10);
             return new Size(width, height);
         }
 
@@ -688,7 +688,6 @@ namespace SymeVik.Helper
 
             using (var dc = drawingVisual.RenderOpen())
             {
-                Visual visual1 = visual;
                 var rect = new Rect
                 {
                     X = 0,
@@ -699,7 +698,7 @@ namespace SymeVik.Helper
                 // Stretch.None draws the visual at its own size inside the page rectangle rather
                 // than fitting it to the page.
                 var stretch = Stretch.None;
-                var area = new VisualBrush(visual1) {Stretch = stretch};
+                var area = new VisualBrush(visual) {Stretch = stretch};
                 dc.DrawRectangle(area, null, rect);
                 dc.PushOpacityMask(Brushes.White);
             }
