@@ -288,7 +288,7 @@ namespace SymeVik.ViewModels
                 // Editing is allowed only while the status value is below 9, and cancelling only
                 // while it is below 21. Both are false when no order is loaded. The setters are
                 // empty so that bindings can write to these properties without error.
-                return Order == null ? false : (byte)Order.OrderStatus < 9;
+                return Order == null ? false : Order.OrderStatus < OrderStatus.Completed;
             }
             set
             {
@@ -299,7 +299,7 @@ namespace SymeVik.ViewModels
         {
             get
             {
-                return Order == null ? false : (int)Order.OrderStatus < 21;
+                return Order == null ? false : Order.OrderStatus < OrderStatus.Cancelled;
             }
             set
             {

@@ -1,4 +1,5 @@
 using SymeVik.Model;
+using SymeVik.Report;
 using ServiceStack.OrmLite;
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,7 @@ namespace SymeVik.ViewModels
 		/// The window is the one of GetSalesTopsByCategory; a categoryId above 0 keeps only that
 		/// category's lines. AmountRate and QuantityRate are percentages of all the lines taken.
 		/// </summary>
-		internal List<SymeVik.Report.SalesTop> GetSalesTopsByItem(DateTime fromDateTime, DateTime toDateTime, int categoryId, int top)
+		internal List<SalesTop> GetSalesTopsByItem(DateTime fromDateTime, DateTime toDateTime, int categoryId, int top)
 		{
 			DateTime dt = fromDateTime.Date;
 			DateTime date = toDateTime.AddDays(1.0).Date;
@@ -22,20 +23,20 @@ namespace SymeVik.ViewModels
 			{
 				using (IDbConnection conn = App.dbFactory.Open())
 				{
-					SqlExpression<SymeVik.Model.OrderItem> query = conn.From<SymeVik.Model.OrderItem>().Where((SymeVik.Model.OrderItem o) => o.Date >= dt && o.Date < date);
+					SqlExpression<OrderItem> query = conn.From<OrderItem>().Where(o => o.Date >= dt && o.Date < date);
 					if (categoryId > 0)
 					{
-						query.And((SymeVik.Model.OrderItem o) => o.CategoryId == categoryId);
+						query.And(o => o.CategoryId == categoryId);
 					}
-					List<SymeVik.Model.OrderItem> items = conn.Select<SymeVik.Model.OrderItem>(query);
-					double totalQuantity = Math.Max(items.Sum((SymeVik.Model.OrderItem i) => i.Quantity), 1.0);
-					decimal amount = items.Sum((SymeVik.Model.OrderItem i) => Math.Abs(i.Subtotal));
+					List<OrderItem> items = conn.Select(query);
+					double totalQuantity = Math.Max(items.Sum(i => i.Quantity), 1.0);
+					decimal amount = items.Sum(i => Math.Abs(i.Subtotal));
 					return (from p in items
 					group p by p.ItemId into g
-					let rAmount = g.Sum((SymeVik.Model.OrderItem p) => Math.Abs(p.Subtotal))
-					let rQuantity = g.Sum((SymeVik.Model.OrderItem p) => p.Quantity)
+					let rAmount = g.Sum(p => Math.Abs(p.Subtotal))
+					let rQuantity = g.Sum(p => p.Quantity)
 					orderby rAmount descending
-					select new SymeVik.Report.SalesTop
+					select new SalesTop
 					{
 						Name = g.First().Name,
 						Amount = rAmount,
@@ -49,7 +50,7 @@ namespace SymeVik.ViewModels
 			{
 				App.ToastMessage(e.Message, MessageType.Error);
 			}
-			return new List<SymeVik.Report.SalesTop>();
+			return new List<SalesTop>();
 		}
 	}
 }

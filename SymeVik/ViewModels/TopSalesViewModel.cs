@@ -2,6 +2,7 @@ using LiveCharts;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using SymeVik.Model;
+using SymeVik.Report;
 using Prism.Commands;
 using Prism.Mvvm;
 using ServiceStack.OrmLite;
@@ -18,11 +19,11 @@ namespace SymeVik.ViewModels
 		/// <summary>
 		/// Filled by LoadData with at most 10 entries, the limit it passes to GetSalesTopsByItem.
 		/// </summary>
-		public List<SymeVik.Report.SalesTop> TopsByItem { get; set; }
+		public List<SalesTop> TopsByItem { get; set; }
 
-		public List<SymeVik.Report.SalesTop> TopsByCategory { get; set; }
+		public List<SalesTop> TopsByCategory { get; set; }
 
-		public List<SymeVik.Model.Category> Categories { get; set; }
+		public List<Category> Categories { get; set; }
 
 		/// <summary>
 		/// Zero selects the "All" entry that the constructor inserts at the head of Categories.
@@ -48,18 +49,18 @@ namespace SymeVik.ViewModels
 			{
 				using (IDbConnection conn = App.dbFactory.Open())
 				{
-					this.Categories = conn.Select<SymeVik.Model.Category>((SymeVik.Model.Category c) => c.IsEnabled);
+					this.Categories = conn.Select<Category>(c => c.IsEnabled);
 				}
 			}
 			catch
 			{
 				// If the category query fails, the list is still non-null, so the "All" row can be
 				// inserted below.
-				this.Categories = new List<SymeVik.Model.Category>();
+				this.Categories = new List<Category>();
 			}
 			this.CategoryId = 0;
 			// Inserted after loading, so it stays first even when the query returned nothing.
-			this.Categories.Insert(0, new SymeVik.Model.Category
+			this.Categories.Insert(0, new Category
 			{
 				CategoryId = 0,
 				Name = SymeVik.Languages.Language.All
@@ -95,7 +96,7 @@ namespace SymeVik.ViewModels
 			this.TopsByItem = this.GetSalesTopsByItem(this.StartDate, this.EndDate, this.CategoryId, 10);
 			this.TopsByCategory = this.GetSalesTopsByCategory(this.StartDate, this.EndDate);
 			this.ProductSeries = new SeriesCollection();
-			foreach (SymeVik.Report.SalesTop item in this.TopsByItem)
+			foreach (SalesTop item in this.TopsByItem)
 			{
 				// Each product is its own one-value pie series, so the legend shows one entry per
 				// product. Slices are sized by AmountRate, a percentage.
@@ -106,11 +107,11 @@ namespace SymeVik.ViewModels
 					{
 						new ObservableValue((double)item.AmountRate)
 					},
-					LabelPoint = ((ChartPoint chartPoint) => string.Format("{0} ({1:P})", chartPoint.Y, chartPoint.Participation))
+					LabelPoint = (chartPoint => string.Format("{0} ({1:P})", chartPoint.Y, chartPoint.Participation))
 				});
 			}
 			this.CategorySeries = new SeriesCollection();
-			foreach (SymeVik.Report.SalesTop item2 in this.TopsByCategory)
+			foreach (SalesTop item2 in this.TopsByCategory)
 			{
 				// Category slices use the raw Amount. The percent in the label comes from
 				// LiveCharts' Participation, not from AmountRate.
@@ -121,7 +122,7 @@ namespace SymeVik.ViewModels
 					{
 						new ObservableValue((double)item2.Amount)
 					},
-					LabelPoint = ((ChartPoint chartPoint) => string.Format("{0} ({1:P})", chartPoint.Y, chartPoint.Participation))
+					LabelPoint = (chartPoint => string.Format("{0} ({1:P})", chartPoint.Y, chartPoint.Participation))
 				});
 			}
 			// The lists and series are replaced rather than changed in place, so each property
@@ -132,7 +133,7 @@ namespace SymeVik.ViewModels
 			base.RaisePropertyChanged("CategorySeries");
 		}
 
-		private List<SymeVik.Report.SalesTop> GetSalesTopsByCategory(DateTime fromDateTime, DateTime toDateTime)
+		private List<SalesTop> GetSalesTopsByCategory(DateTime fromDateTime, DateTime toDateTime)
 		{
 			// Both bounds are cut to midnight. For a start on day D at 14:00 and an end on day E,
 			// rows match from midnight of D and strictly before midnight of E+1.
@@ -144,48 +145,48 @@ namespace SymeVik.ViewModels
 				{
 					// Only quantity, subtotal and item id are fetched; the other OrderItem fields
 					// stay at their defaults.
-					SqlExpression<SymeVik.Model.OrderItem> query = conn.From<SymeVik.Model.OrderItem>().Where((SymeVik.Model.OrderItem o) => o.Date >= dt && o.Date < date).Select((SymeVik.Model.OrderItem e) => new
+					SqlExpression<OrderItem> query = conn.From<OrderItem>().Where(o => o.Date >= dt && o.Date < date).Select(e => new
 					{
 						Quantity = e.Quantity,
 						Subtotal = e.Subtotal,
 						ItemId = e.ItemId
 					});
-					List<SymeVik.Model.OrderItem> items = conn.Select<SymeVik.Model.OrderItem>(query);
-					if (!items.Any<SymeVik.Model.OrderItem>())
+					List<OrderItem> items = conn.Select(query);
+					if (!items.Any())
 					{
-						return new List<SymeVik.Report.SalesTop>();
+						return new List<SalesTop>();
 					}
-					double totalQuantity = items.Sum((SymeVik.Model.OrderItem i) => i.Quantity);
+					double totalQuantity = items.Sum(i => i.Quantity);
 					// Absolute values keep negative subtotals from cancelling sales. If every
 					// subtotal is zero, the AmountRate division throws, and the catch below shows
 					// a toast and returns an empty list.
-					decimal amount = items.Sum((SymeVik.Model.OrderItem i) => Math.Abs(i.Subtotal));
-					List<SymeVik.Model.Item> itms = conn.Select<SymeVik.Model.Item>();
-					List<SymeVik.Model.Category> cs = conn.Select<SymeVik.Model.Category>((SymeVik.Model.Category c) => c.StoreId == App.loginInfo.StoreId);
+					decimal amount = items.Sum(i => Math.Abs(i.Subtotal));
+					List<Item> itms = conn.Select<Item>();
+					List<Category> cs = conn.Select<Category>(c => c.StoreId == App.loginInfo.StoreId);
 					// Categories are built from all items, not only those sold. A category with no
 					// sales still appears with a zero amount.
 					List<VmGroups<int, IEnumerable<int>>> grs = (from p in itms
 					group p by p.CategoryId into g
 					select new VmGroups<int, IEnumerable<int>>(g.Key, from m in g
-					select m.ItemId)).ToList<VmGroups<int, IEnumerable<int>>>();
-					List<SymeVik.Report.SalesTop> results = new List<SymeVik.Report.SalesTop>();
+					select m.ItemId)).ToList();
+					List<SalesTop> results = new List<SalesTop>();
 					foreach (VmGroups<int, IEnumerable<int>> item in grs)
 					{
-						IEnumerable<SymeVik.Model.OrderItem> ois = from p in items
+						IEnumerable<OrderItem> ois = from p in items
 						where item.ProductIds.Contains(p.ItemId)
 						select p;
-						double rQuantity = ois.Sum((SymeVik.Model.OrderItem p) => p.Quantity);
+						double rQuantity = ois.Sum(p => p.Quantity);
 						// Keeps QuantityRate finite when quantities sum below 1.
 						if (totalQuantity < 1.0)
 						{
 							totalQuantity = 1.0;
 						}
-						decimal rAmount = ois.Sum((SymeVik.Model.OrderItem p) => Math.Abs(p.Subtotal));
-						SymeVik.Report.SalesTop r2 = new SymeVik.Report.SalesTop
+						decimal rAmount = ois.Sum(p => Math.Abs(p.Subtotal));
+						SalesTop r2 = new SalesTop
 						{
 							Name = (from n in cs
 							where n.CategoryId == item.CategoryId
-							select n.Name).FirstOrDefault<string>(),
+							select n.Name).FirstOrDefault(),
 							Amount = rAmount,
 							AmountRate = rAmount / amount * 100m,
 							Quantity = rQuantity,
@@ -195,15 +196,15 @@ namespace SymeVik.ViewModels
 					}
 					return (from s in results
 					orderby s.Amount descending
-					select s).ToList<SymeVik.Report.SalesTop>();
+					select s).ToList();
 				}
 			}
 			catch (Exception e)
 			{
 				// On any failure the user sees the message and the chart is left empty.
-				App.ToastMessage(e.Message, SymeVik.Model.MessageType.Error);
+				App.ToastMessage(e.Message, MessageType.Error);
 			}
-			return new List<SymeVik.Report.SalesTop>();
+			return new List<SalesTop>();
 		}
 
 		private DelegateCommand<object> _SearchCommand;

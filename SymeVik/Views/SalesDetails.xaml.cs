@@ -28,7 +28,7 @@ namespace SymeVik.Views
             }
         }
 
-        private void DataGrid_ManipulationBoundaryFeedback(object sender, System.Windows.Input.ManipulationBoundaryFeedbackEventArgs e)
+        private void DataGrid_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
         {
             // Handling this stops the window from shifting at the end of a touch pan.
             e.Handled = true;

@@ -29,7 +29,7 @@ namespace SymeVik.Views
             }
         }
 
-        private void btnList_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void btnList_Click(object sender, RoutedEventArgs e)
         {
             App.LoadPage(new Store(), Languages.Language.Store);
         }

@@ -38,7 +38,7 @@ namespace SymeVik.Views
         /// <summary>
         /// Marking the event handled stops the window bouncing when touch scrolling ends.
         /// </summary>
-        private void ScrollViewer_ManipulationBoundaryFeedback(object sender, System.Windows.Input.ManipulationBoundaryFeedbackEventArgs e)
+        private void ScrollViewer_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
         {
             e.Handled = true;
         }

@@ -26,7 +26,7 @@ namespace SymeVik.Views
         {
             var printHelper = new WpfPrinting();
 
-            ObservableCollection<WorkRecord> transactionReports;
+            ObservableCollection<WorkRecord> workRecords;
             using (var db = App.dbFactory.Open())
             {
                 // Both days are included, as in the list: a range of 1 Jan to 3 Jan prints records
@@ -44,11 +44,11 @@ namespace SymeVik.Views
                 var count = db.Count(ev);
                 // Newest records come first, by descending record id rather than by clock-in time.
                 ev = ev.OrderByDescending(m => m.WorkRecordId);
-                transactionReports = new ObservableCollection<WorkRecord>(db.Select(ev));
+                workRecords = new ObservableCollection<WorkRecord>(db.Select(ev));
             }
 
             // Printing takes every matching row in one grid, not the page shown on screen.
-            var dataGrid = printHelper.GetDataGridWithOutPagination(reportDataGrid, transactionReports);
+            var dataGrid = printHelper.GetDataGridWithOutPagination(reportDataGrid, workRecords);
             // Two copies of the printed report are always produced.
             printHelper.PrintDataGrid(dataGrid, new ReportTemplate
             {
