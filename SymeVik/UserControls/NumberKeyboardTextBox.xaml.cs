@@ -67,13 +67,13 @@ namespace SymeVik.UserControls {
         /// only through the keypad and ClearInputText.
         /// </summary>
         private static void OnTextChanged(object sender, DependencyPropertyChangedEventArgs args) {
-            NumberKeyboardTextBox intPicker = (NumberKeyboardTextBox)sender;
-            intPicker.Text = (string)args.NewValue;
+            NumberKeyboardTextBox box = (NumberKeyboardTextBox)sender;
+            box.Text = (string)args.NewValue;
         }
 
         private static void OnTotalChanged(object sender, DependencyPropertyChangedEventArgs args) {
-            NumberKeyboardTextBox intPicker = (NumberKeyboardTextBox)sender;
-            intPicker.total = (double)(args.NewValue);
+            NumberKeyboardTextBox box = (NumberKeyboardTextBox)sender;
+            box.total = (double)(args.NewValue);
         }
 
 

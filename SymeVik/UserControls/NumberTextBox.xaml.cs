@@ -12,7 +12,7 @@ namespace SymeVik.UserControls
     /// <summary>
     /// NumberTextBox.xaml 的交互逻辑
     /// </summary>
-    public partial class NumberTextBox : System.Windows.Controls.Button
+    public partial class NumberTextBox : Button
     {
         /// <summary>
         /// This is the displayed value. Every change is mirrored into the button's Content.
@@ -158,31 +158,31 @@ namespace SymeVik.UserControls
             set => SetValue(InputMaxValueProperty, value);
         }
 
-        public static readonly System.Windows.RoutedEvent InputComplatedEvent = System.Windows.EventManager.RegisterRoutedEvent(
-            "InputComplated", System.Windows.RoutingStrategy.Bubble,
-            typeof(System.Windows.RoutedEventHandler), typeof(NumberTextBox));
+        public static readonly RoutedEvent InputComplatedEvent = EventManager.RegisterRoutedEvent(
+            "InputComplated", RoutingStrategy.Bubble,
+            typeof(RoutedEventHandler), typeof(NumberTextBox));
 
-        public event System.Windows.RoutedEventHandler InputComplated
+        public event RoutedEventHandler InputComplated
         {
             add { AddHandler(InputComplatedEvent, value); }
             remove { RemoveHandler(InputComplatedEvent, value); }
         }
 
-        public static readonly System.Windows.RoutedEvent InputCanceledEvent = System.Windows.EventManager.RegisterRoutedEvent(
-           "InputCanceled", System.Windows.RoutingStrategy.Bubble,
-           typeof(System.Windows.RoutedEventHandler), typeof(NumberTextBox));
+        public static readonly RoutedEvent InputCanceledEvent = EventManager.RegisterRoutedEvent(
+           "InputCanceled", RoutingStrategy.Bubble,
+           typeof(RoutedEventHandler), typeof(NumberTextBox));
 
-        public event System.Windows.RoutedEventHandler InputCanceled
+        public event RoutedEventHandler InputCanceled
         {
             add { AddHandler(InputCanceledEvent, value); }
             remove { RemoveHandler(InputCanceledEvent, value); }
         }
 
-        public static readonly System.Windows.RoutedEvent EditPopupClosedEvent = System.Windows.EventManager.RegisterRoutedEvent(
-           "EditPopupClosed", System.Windows.RoutingStrategy.Bubble,
-           typeof(System.Windows.RoutedEventHandler), typeof(NumberTextBox));
+        public static readonly RoutedEvent EditPopupClosedEvent = EventManager.RegisterRoutedEvent(
+           "EditPopupClosed", RoutingStrategy.Bubble,
+           typeof(RoutedEventHandler), typeof(NumberTextBox));
 
-        public event System.Windows.RoutedEventHandler EditPopupClosed
+        public event RoutedEventHandler EditPopupClosed
         {
             add { AddHandler(EditPopupClosedEvent, value); }
             remove { RemoveHandler(EditPopupClosedEvent, value); }
@@ -288,7 +288,7 @@ namespace SymeVik.UserControls
 
         private void NumberButton_Click(object sender, RoutedEventArgs e)
         {
-            var btn = sender as System.Windows.Controls.Button;
+            var btn = sender as Button;
             if (btn != null && btn.Content != null)
             {
                 // The digit d becomes 0.0d, that is d/100. Combined with the ×10 this shifts

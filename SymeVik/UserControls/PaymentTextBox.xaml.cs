@@ -79,16 +79,16 @@ namespace SymeVik.UserControls
         #region Event Actions
         private static void OnTextChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
-            PaymentTextBox intPicker = (PaymentTextBox)sender;
-            intPicker.Text = (string)args.NewValue;
+            PaymentTextBox box = (PaymentTextBox)sender;
+            box.Text = (string)args.NewValue;
         }
 
         private static void OnTotalChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
-            PaymentTextBox intPicker = (PaymentTextBox)sender;
+            PaymentTextBox box = (PaymentTextBox)sender;
             // total changes only through the Total property; until that is set it stays 0.0 and
             // the total button offers 0.
-            intPicker.total = (double)(args.NewValue);
+            box.total = (double)(args.NewValue);
         }
 
 

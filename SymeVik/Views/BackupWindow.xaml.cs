@@ -49,10 +49,10 @@ namespace SymeVik.Views
 
             try
             {
-                using (var sourceFolder = new ZipFile())
+                using (var zip = new ZipFile())
                 {
-                    sourceFolder.AddDirectory(App._appDataPath);
-                    sourceFolder.Save(filePath);
+                    zip.AddDirectory(App._appDataPath);
+                    zip.Save(filePath);
                 }
                 // The folder and time are recorded only after the archive is saved.
                 App.AppSetting.BackupFolder = backupFolder;

@@ -63,7 +63,7 @@ namespace SymeVik.Views
 
             // A new GUID file name keeps each capture from overwriting an earlier one; filePath is
             // only set once a capture has been made.
-            filePath = System.IO.Path.Combine(App._appDataPath, secondDirectory, Guid.NewGuid().ToString() + ".jpg");
+            filePath = Path.Combine(App._appDataPath, secondDirectory, Guid.NewGuid().ToString() + ".jpg");
 
             using (var fs = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
             {
