@@ -87,29 +87,29 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = (ComplexTextBox)sender;
+                ComplexTextBox textBox = (ComplexTextBox)sender;
                 // Writing back the value the property already holds raises no second change
                 // notification, so this does not recurse.
-                bj_text.FrontText = (string)args.NewValue;
+                textBox.FrontText = (string)args.NewValue;
                 // Forces a layout pass, which applies the template if the control is already in a
                 // visual tree, so FindName below can find the button.
-                bj_text.UpdateLayout();
+                textBox.UpdateLayout();
                 // A null label leaves the button empty rather than showing nothing at all. Either
                 // way the Auto column still holds the button.
-                if (bj_text.FrontText != null)
+                if (textBox.FrontText != null)
                 {
                     // FindName needs this control as the templated parent. It returns null if the
                     // part is absent from a replacement template.
-                    if (bj_text.Template.FindName("FrontButton", bj_text) != null)
+                    if (textBox.Template.FindName("FrontButton", textBox) != null)
                     {
-                        ((Button)bj_text.Template.FindName("FrontButton", bj_text)).Content = bj_text.FrontText;
+                        ((Button)textBox.Template.FindName("FrontButton", textBox)).Content = textBox.FrontText;
                     }
                 }
                 else
                 {
-                    if (bj_text.Template.FindName("FrontButton", bj_text) != null)
+                    if (textBox.Template.FindName("FrontButton", textBox) != null)
                     {
-                        ((Button)bj_text.Template.FindName("FrontButton", bj_text)).Content = "";
+                        ((Button)textBox.Template.FindName("FrontButton", textBox)).Content = "";
                     }
                 }
             }
@@ -123,26 +123,26 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = (ComplexTextBox)sender;
-                bj_text.BehindText = (string)args.NewValue;
-                bj_text.UpdateLayout();
-                if (bj_text.BehindText != null)
+                ComplexTextBox textBox = (ComplexTextBox)sender;
+                textBox.BehindText = (string)args.NewValue;
+                textBox.UpdateLayout();
+                if (textBox.BehindText != null)
                 {
-                    if (bj_text.Template.FindName("BehindButton", bj_text) != null)
+                    if (textBox.Template.FindName("BehindButton", textBox) != null)
                     {
-                        ((Button)bj_text.Template.FindName("BehindButton", bj_text)).Content = bj_text.BehindText;
+                        ((Button)textBox.Template.FindName("BehindButton", textBox)).Content = textBox.BehindText;
                     }
                 }
                 else
                 {
-                    if (bj_text.Template.FindName("BehindButton", bj_text) != null)
+                    if (textBox.Template.FindName("BehindButton", textBox) != null)
                     {
-                        ((Button)bj_text.Template.FindName("BehindButton", bj_text)).Content = "";
+                        ((Button)textBox.Template.FindName("BehindButton", textBox)).Content = "";
                     }
 
-                    if (bj_text.Template.FindName("PART_ContentHost", bj_text) != null)
+                    if (textBox.Template.FindName("PART_ContentHost", textBox) != null)
                     {
-                        var content_host = (ScrollViewer)bj_text.Template.FindName("PART_ContentHost", bj_text);
+                        var content_host = (ScrollViewer)textBox.Template.FindName("PART_ContentHost", textBox);
                     }
                 }
             }
@@ -157,12 +157,12 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = (ComplexTextBox)sender;
-                bj_text.FrontTextSize = (double)args.NewValue;
-                bj_text.UpdateLayout();
-                if (bj_text.Template.FindName("FrontButton", bj_text) != null)
+                ComplexTextBox textBox = (ComplexTextBox)sender;
+                textBox.FrontTextSize = (double)args.NewValue;
+                textBox.UpdateLayout();
+                if (textBox.Template.FindName("FrontButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("FrontButton", bj_text)).FontSize = bj_text.FrontTextSize;
+                    ((Button)textBox.Template.FindName("FrontButton", textBox)).FontSize = textBox.FrontTextSize;
                 }
             }
             catch { }
@@ -172,12 +172,12 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = (ComplexTextBox)sender;
-                bj_text.BehindTextSize = (double)args.NewValue;
-                bj_text.UpdateLayout();
-                if (bj_text.Template.FindName("BehindButton", bj_text) != null)
+                ComplexTextBox textBox = (ComplexTextBox)sender;
+                textBox.BehindTextSize = (double)args.NewValue;
+                textBox.UpdateLayout();
+                if (textBox.Template.FindName("BehindButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("BehindButton", bj_text)).FontSize = bj_text.BehindTextSize;
+                    ((Button)textBox.Template.FindName("BehindButton", textBox)).FontSize = textBox.BehindTextSize;
                 }
             }
             catch { }
@@ -191,12 +191,12 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = (ComplexTextBox)sender;
-                bj_text.FrontTextEnabled = (bool)args.NewValue;
-                bj_text.UpdateLayout();
-                if (bj_text.Template.FindName("FrontButton", bj_text) != null)
+                ComplexTextBox textBox = (ComplexTextBox)sender;
+                textBox.FrontTextEnabled = (bool)args.NewValue;
+                textBox.UpdateLayout();
+                if (textBox.Template.FindName("FrontButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("FrontButton", bj_text)).IsEnabled = bj_text.FrontTextEnabled;
+                    ((Button)textBox.Template.FindName("FrontButton", textBox)).IsEnabled = textBox.FrontTextEnabled;
                 }
             }
             catch { }
@@ -206,12 +206,12 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = (ComplexTextBox)sender;
-                bj_text.BehindTextEnabled = (bool)args.NewValue;
-                bj_text.UpdateLayout();
-                if (bj_text.Template.FindName("BehindButton", bj_text) != null)
+                ComplexTextBox textBox = (ComplexTextBox)sender;
+                textBox.BehindTextEnabled = (bool)args.NewValue;
+                textBox.UpdateLayout();
+                if (textBox.Template.FindName("BehindButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("BehindButton", bj_text)).IsEnabled = bj_text.BehindTextEnabled;
+                    ((Button)textBox.Template.FindName("BehindButton", textBox)).IsEnabled = textBox.BehindTextEnabled;
                 }
             }
             catch { }
@@ -225,12 +225,12 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = (ComplexTextBox)sender;
-                bj_text.WatermarkText = (string)args.NewValue;
-                bj_text.UpdateLayout();
-                if (bj_text.Template.FindName("Watermark", bj_text) != null)
+                ComplexTextBox textBox = (ComplexTextBox)sender;
+                textBox.WatermarkText = (string)args.NewValue;
+                textBox.UpdateLayout();
+                if (textBox.Template.FindName("Watermark", textBox) != null)
                 {
-                    ((TextBlock)bj_text.Template.FindName("Watermark", bj_text)).Text = bj_text.WatermarkText;
+                    ((TextBlock)textBox.Template.FindName("Watermark", textBox)).Text = textBox.WatermarkText;
                 }
             }
             catch { }
@@ -269,55 +269,55 @@ namespace SymeVik.UserControls
         {
             try
             {
-                ComplexTextBox bj_text = this;
+                ComplexTextBox textBox = this;
                 // A null FrontText becomes an empty label, matching OnFrontTextChanged.
-                if (bj_text.Template.FindName("FrontButton", bj_text) != null)
+                if (textBox.Template.FindName("FrontButton", textBox) != null)
                 {
-                    if (bj_text.FrontText != null)
+                    if (textBox.FrontText != null)
                     {
-                        ((Button)bj_text.Template.FindName("FrontButton", bj_text)).Content = bj_text.FrontText;
+                        ((Button)textBox.Template.FindName("FrontButton", textBox)).Content = textBox.FrontText;
                     }
-                    else { ((Button)bj_text.Template.FindName("FrontButton", bj_text)).Content = ""; ; }
+                    else { ((Button)textBox.Template.FindName("FrontButton", textBox)).Content = ""; ; }
                 }
 
-                if (bj_text.Template.FindName("BehindButton", bj_text) != null)
+                if (textBox.Template.FindName("BehindButton", textBox) != null)
                 {
-                    if (bj_text.BehindText != null)
+                    if (textBox.BehindText != null)
                     {
-                        ((Button)bj_text.Template.FindName("BehindButton", bj_text)).Content = bj_text.BehindText;
+                        ((Button)textBox.Template.FindName("BehindButton", textBox)).Content = textBox.BehindText;
                     }
-                    else { ((Button)bj_text.Template.FindName("BehindButton", bj_text)).Content = ""; ; }
+                    else { ((Button)textBox.Template.FindName("BehindButton", textBox)).Content = ""; ; }
                 }
 
                 // Sizes are copied even when they are still the 20.0 default, because the template
                 // buttons otherwise keep the inherited font size.
-                if (bj_text.Template.FindName("FrontButton", bj_text) != null)
+                if (textBox.Template.FindName("FrontButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("FrontButton", bj_text)).FontSize = bj_text.FrontTextSize;
+                    ((Button)textBox.Template.FindName("FrontButton", textBox)).FontSize = textBox.FrontTextSize;
                 }
 
-                if (bj_text.Template.FindName("BehindButton", bj_text) != null)
+                if (textBox.Template.FindName("BehindButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("BehindButton", bj_text)).FontSize = bj_text.BehindTextSize;
+                    ((Button)textBox.Template.FindName("BehindButton", textBox)).FontSize = textBox.BehindTextSize;
                 }
 
                 // Enabled flags default to true. A false set in XAML takes effect on the button
                 // only through this step.
-                if (bj_text.Template.FindName("FrontButton", bj_text) != null)
+                if (textBox.Template.FindName("FrontButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("FrontButton", bj_text)).IsEnabled = bj_text.FrontTextEnabled;
+                    ((Button)textBox.Template.FindName("FrontButton", textBox)).IsEnabled = textBox.FrontTextEnabled;
                 }
 
-                if (bj_text.Template.FindName("BehindButton", bj_text) != null)
+                if (textBox.Template.FindName("BehindButton", textBox) != null)
                 {
-                    ((Button)bj_text.Template.FindName("BehindButton", bj_text)).IsEnabled = bj_text.BehindTextEnabled;
+                    ((Button)textBox.Template.FindName("BehindButton", textBox)).IsEnabled = textBox.BehindTextEnabled;
                 }
 
                 // The TextBlock has no binding to WatermarkText, so the text must be copied here
                 // and in OnWatermarkTextChanged.
-                if (bj_text.Template.FindName("Watermark", bj_text) != null)
+                if (textBox.Template.FindName("Watermark", textBox) != null)
                 {
-                    ((TextBlock)bj_text.Template.FindName("Watermark", bj_text)).Text = bj_text.WatermarkText;
+                    ((TextBlock)textBox.Template.FindName("Watermark", textBox)).Text = textBox.WatermarkText;
                 }
             }
             catch { }
