@@ -19,7 +19,7 @@ namespace SymeVik.ViewModels
     /// </summary>
     public class PurchaseListViewModel : BindableBase
     {
-        public ObservableCollection<Model.Purchase> Items { get; set; }
+        public ObservableCollection<Purchase> Items { get; set; }
 
         public List<Employee> Users { get; set; }
 
@@ -40,7 +40,7 @@ namespace SymeVik.ViewModels
         /// </summary>
         public string CurrentPage { get { return string.Format("{0} / {1}", Page, _totalPages); } }
 
-        public Model.Purchase SelectedItem { get; set; }
+        public Purchase SelectedItem { get; set; }
 
         public PurchaseListViewModel()
         {
@@ -119,9 +119,9 @@ namespace SymeVik.ViewModels
             {
                 return _EditCommand ?? (_EditCommand = new DelegateCommand<object>((x) =>
                 {
-                    var g = (Model.Purchase)x;
-                    if (g == null) return;
-                    App.LoadPage(new PurchaseCreate(g.PurchaseId), Language.Purchase);
+                    var purchase = (Purchase)x;
+                    if (purchase == null) return;
+                    App.LoadPage(new PurchaseCreate(purchase.PurchaseId), Language.Purchase);
                 }));
             }
         }
@@ -140,7 +140,7 @@ namespace SymeVik.ViewModels
                     {
                         using (IDbConnection db = App.dbFactory.Open())
                         {
-                            db.Delete<Model.Purchase>(v => v.PurchaseId == SelectedItem.PurchaseId);
+                            db.Delete<Purchase>(v => v.PurchaseId == SelectedItem.PurchaseId);
                         }
                         Items.Remove(SelectedItem);
                         SelectedItem = null;
@@ -167,7 +167,7 @@ namespace SymeVik.ViewModels
             {
                 using (IDbConnection db = App.dbFactory.Open())
                 {
-                    var expression = db.From<Model.Purchase>()
+                    var expression = db.From<Purchase>()
                         .Where(w => w.Date >= s && w.Date < e);
                     if (!string.IsNullOrWhiteSpace(keywords))
                     {
@@ -182,8 +182,8 @@ namespace SymeVik.ViewModels
                         .Skip(skip)
                         .Take(perPage);
 
-                    var categories = db.Select(expression);
-                    Items = new ObservableCollection<Model.Purchase>(categories);
+                    var purchases = db.Select(expression);
+                    Items = new ObservableCollection<Purchase>(purchases);
                 }
             }
             catch (Exception ex)

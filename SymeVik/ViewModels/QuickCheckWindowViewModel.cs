@@ -187,8 +187,8 @@ namespace SymeVik.ViewModels
             // Nothing is published unless IsCartEmpty is set and a customer screen is configured.
             if (IsCartEmpty && App.AppSetting.HasCustomerScreen)
             {
-                App.messageBus.Publish<Order>(order);
-                App.messageBus.Publish<List<OrderItemView>>(list);
+                App.messageBus.Publish(order);
+                App.messageBus.Publish(list);
             }
         }
 

@@ -251,7 +251,7 @@ namespace SymeVik.ViewModels
                     var paidOrder = dbConn.Single<Order>(c => c.InvoiceNo == invoiceNo && c.StoreId == App.loginInfo.StoreId);
                     // On a missing order, PaidOrder and PaidOrderItems keep their previous
                     // contents, so PaidOrder is never null.
-                    if (paidOrder == null) { throw new Exception(SymeVik.Languages.Language.TheOrderDoesNotExists); }
+                    if (paidOrder == null) { throw new Exception(Language.TheOrderDoesNotExists); }
 
                     this.PaidOrder = paidOrder;
                     this.PaidOrder.Store = dbConn.SingleById < Store>(this.PaidOrder.StoreId)?.Name;

@@ -82,12 +82,12 @@ namespace SymeVik.ViewModels
                 LoadReturn(StartDate, EndDate, InvoiceNo, Page);
             }));
 
-        public void LoadReturn(DateTime startDate, DateTime endDate, string InvoiceNo = "", int page = 1)
+        public void LoadReturn(DateTime startDate, DateTime endDate, string invoiceNo = "", int page = 1)
         {
-            // skip holds the page size and take the number of rows passed over, so page 3 passes
+            // perPage holds the page size and skip the number of rows passed over, so page 3 passes
             // over 60 rows.
-            int skip = 30;
-            int take = (page - 1) * skip;
+            int perPage = 30;
+            int skip = (page - 1) * perPage;
             try
             {
                 // Rows are kept from midnight of startDate through the end of endDate's day.
@@ -98,13 +98,13 @@ namespace SymeVik.ViewModels
                     var q = db.From<OrderReturn>()
                        .Where(o => o.Date >= startDate && o.Date < endDate)
                        .OrderByDescending(m => m.OrderReturnId);
-                    if (!String.IsNullOrWhiteSpace(InvoiceNo))
-                        q.And(v => v.InvoiceNo == InvoiceNo);
+                    if (!String.IsNullOrWhiteSpace(invoiceNo))
+                        q.And(v => v.InvoiceNo == invoiceNo);
                     // Counted before Skip/Take so the page count covers every match: 61 rows give
                     // 3 pages, and 0 rows give 0, shown as "1 / 0".
                     var total = db.Count(q);
-                    _totalPages = (int) Math.Ceiling(((double) total / skip));
-                    q = q.Skip(take).Take(skip);
+                    _totalPages = (int) Math.Ceiling(((double) total / perPage));
+                    q = q.Skip(skip).Take(perPage);
                     var result = db.Select(q);
                     Items = new ObservableCollection<OrderReturn>(result);
                 }

@@ -48,7 +48,7 @@ namespace SymeVik.ViewModels {
         /// </summary>
         public bool CanEdit
         {
-            get { return Order != null && (int)Order.OrderStatus < 9; }
+            get { return Order != null && Order.OrderStatus < OrderStatus.Completed; }
             set { }
         }
 

@@ -95,7 +95,7 @@ namespace SymeVik.Views
             Close();
         }
 
-        private void BarcodeTextBox_BehindTextClick(object sender, System.Windows.RoutedEventArgs e)
+        private void BarcodeTextBox_BehindTextClick(object sender, RoutedEventArgs e)
         {
             barcodeTextBox.Text = "";
         }
