@@ -31,7 +31,7 @@ namespace SymeVik.Views
 
         private void btnList_Click(object sender, RoutedEventArgs e)
         {
-            App.LoadPage(new Printer(), SymeVik.Languages.Language.Printer);
+            App.LoadPage(new Printer(), Languages.Language.Printer);
         }
 
         private void ScrollViewer_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)

@@ -184,14 +184,14 @@ namespace SymeVik.Views
             if (item == null) return;
 
             this.lbMenu.SelectedItem = item;
-            var popUpText = item.Tag?.ToString();
+            var menuTag = item.Tag?.ToString();
 
             Page page = null;
             var title = Languages.Language.Menu;
 
             // Cases must match the Tag strings in the XAML exactly, spaces included; any tag not
             // listed opens the sales register.
-            switch (popUpText)
+            switch (menuTag)
             {
                 case "Sales Register":
                     page = new SalesRegister(0);
@@ -254,7 +254,7 @@ namespace SymeVik.Views
             signoutConfirm.ShowDialog();
 
             // Result 0 is the first button, "Yes".
-            if ((int)signoutConfirm.WindowResultButton == 0)
+            if (signoutConfirm.WindowResultButton == WindowResult.Left)
             {
                 try
                 {
@@ -301,7 +301,7 @@ namespace SymeVik.Views
                 }
                 catch(Exception ex)
                 {
-                    App.ToastMessage(ex.Message, Model.MessageType.Error);
+                    App.ToastMessage(ex.Message, MessageType.Error);
                     LogHelper.WriteLog(this.GetType(), ex.Message);
                 }
 
@@ -542,7 +542,7 @@ namespace SymeVik.Views
             }
             catch (Exception ex)
             {
-                App.ToastMessage(ex.Message, Model.MessageType.Error);
+                App.ToastMessage(ex.Message, MessageType.Error);
                 LogHelper.WriteLog(this.GetType(), ex);
             }
         }
@@ -553,7 +553,7 @@ namespace SymeVik.Views
         /// Marking boundary feedback as handled stops the whole window from bouncing when a touch
         /// scroll hits the end of the list.
         /// </summary>
-        private void ScrollViewer_ManipulationBoundaryFeedback(object sender, System.Windows.Input.ManipulationBoundaryFeedbackEventArgs e)
+        private void ScrollViewer_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
         {
             e.Handled = true;
         }
@@ -645,7 +645,7 @@ namespace SymeVik.Views
 
             closeConfirm.ShowDialog();
 
-            if ((int)closeConfirm.WindowResultButton != 0)
+            if (closeConfirm.WindowResultButton != WindowResult.Left)
                 return;
 
             // If the last backup is more than seven days old, the backup window is shown before
