@@ -15,7 +15,7 @@ namespace SymeVik.ViewModels
 {
 	public class DailyReportViewModel : BindableBase
 	{
-		public List<SymeVik.Model.Order> Items { get; set; }
+		public List<Order> Items { get; set; }
 
 		public List<Employee> Users { get; set; }
 
@@ -29,7 +29,7 @@ namespace SymeVik.ViewModels
 
 		public string Keywords { get; set; }
 
-		public SymeVik.Model.Order SelectedItem { get; set; }
+		public Order SelectedItem { get; set; }
 
 		public DailyReportViewModel()
 		{
@@ -43,7 +43,7 @@ namespace SymeVik.ViewModels
 			{
 				using (IDbConnection conn = App.dbFactory.Open())
 				{
-					this.Users = conn.Select<Employee>((Employee c) => c.StoreId == App.loginInfo.StoreId);
+					this.Users = conn.Select<Employee>(c => c.StoreId == App.loginInfo.StoreId);
 				}
 			}
 			catch
@@ -82,7 +82,7 @@ namespace SymeVik.ViewModels
 						{
 							using (IDbConnection conn = App.dbFactory.Open())
 							{
-								conn.Delete<SymeVik.Model.Order>((SymeVik.Model.Order v) => v.OrderId == this.SelectedItem.OrderId);
+								conn.Delete<Order>(v => v.OrderId == this.SelectedItem.OrderId);
 							}
 						}
 						catch (Exception e)
@@ -106,14 +106,14 @@ namespace SymeVik.ViewModels
 				DateTime toDateTime = endDate.AddDays(1.0).Date;
 				using (IDbConnection conn = App.dbFactory.Open())
 				{
-					SqlExpression<SymeVik.Model.Order> order = conn.From<SymeVik.Model.Order>().Where((SymeVik.Model.Order o) => o.CreateDate >= fromDateTime && o.CreateDate < toDateTime && o.OrderStatus == OrderStatus.Completed).OrderByDescending((SymeVik.Model.Order m) => m.OrderId);
+					SqlExpression<Order> order = conn.From<Order>().Where(o => o.CreateDate >= fromDateTime && o.CreateDate < toDateTime && o.OrderStatus == OrderStatus.Completed).OrderByDescending(m => m.OrderId);
 					if (!string.IsNullOrWhiteSpace(keywords))
 					{
 						// The keyword is matched as a substring of the payment method or the
 						// customer, and is combined with the date and status filter.
-						order.And((SymeVik.Model.Order v) => v.Payby.Contains(keywords) || v.Customer.Contains(keywords));
+						order.And(v => v.Payby.Contains(keywords) || v.Customer.Contains(keywords));
 					}
-					this.Items = conn.LoadSelect<SymeVik.Model.Order>(order);
+					this.Items = conn.LoadSelect(order);
 				}
 				// Tax totals are keyed by tax name. A null name counts as an empty name, so
 				// unnamed taxes share one row.
@@ -121,12 +121,12 @@ namespace SymeVik.ViewModels
 				decimal subtotal = 0m;
 				decimal discount = 0m;
 				decimal total = 0m;
-				foreach (SymeVik.Model.Order item in this.Items)
+				foreach (Order item in this.Items)
 				{
 					subtotal += item.Subtotal;
 					discount += item.Discount;
 					total += item.Total;
-					if (item.Taxes != null && item.Taxes.Any<OrderTax>())
+					if (item.Taxes != null && item.Taxes.Any())
 					{
 						foreach (OrderTax tax in item.Taxes)
 						{
@@ -145,13 +145,13 @@ namespace SymeVik.ViewModels
 				// Summary rows are appended after the orders in this order: subtotal, discount,
 				// one row per tax name in first-seen order, then total. RowTag.Total marks them
 				// apart from real orders.
-				this.Items.Add(new SymeVik.Model.Order
+				this.Items.Add(new Order
 				{
 					InvoiceNo = Language.Subtotal,
 					Total = subtotal,
 					Tag = RowTag.Total
 				});
-				this.Items.Add(new SymeVik.Model.Order
+				this.Items.Add(new Order
 				{
 					InvoiceNo = Language.Discount,
 					Total = discount,
@@ -159,14 +159,14 @@ namespace SymeVik.ViewModels
 				});
 				foreach (KeyValuePair<string, decimal> keyValuePair in taxAmounts)
 				{
-					this.Items.Add(new SymeVik.Model.Order
+					this.Items.Add(new Order
 					{
 						InvoiceNo = keyValuePair.Key,
 						Total = keyValuePair.Value,
 						Tag = RowTag.Total
 					});
 				}
-				this.Items.Add(new SymeVik.Model.Order
+				this.Items.Add(new Order
 				{
 					InvoiceNo = Language.Total,
 					Total = total,
@@ -182,15 +182,15 @@ namespace SymeVik.ViewModels
 			base.RaisePropertyChanged("Items");
 		}
 
-		private void ResetTotal(List<SymeVik.Model.Order> items)
+		private void ResetTotal(List<Order> items)
 		{
 			this.TotalReport = new TotalReport();
-			this.TotalReport.Subtotal = items.Sum((SymeVik.Model.Order i) => i.Subtotal);
-			this.TotalReport.Discount = items.Sum((SymeVik.Model.Order i) => i.Discount);
-			this.TotalReport.Tax = items.Sum((SymeVik.Model.Order i) => i.Tax);
-			this.TotalReport.Total = items.Sum((SymeVik.Model.Order i) => i.Total);
-			this.TotalReport.Due = items.Sum((SymeVik.Model.Order i) => i.DueAmount);
-			this.TotalReport.PaidAmount = items.Sum((SymeVik.Model.Order i) => i.PaidAmount);
+			this.TotalReport.Subtotal = items.Sum(i => i.Subtotal);
+			this.TotalReport.Discount = items.Sum(i => i.Discount);
+			this.TotalReport.Tax = items.Sum(i => i.Tax);
+			this.TotalReport.Total = items.Sum(i => i.Total);
+			this.TotalReport.Due = items.Sum(i => i.DueAmount);
+			this.TotalReport.PaidAmount = items.Sum(i => i.PaidAmount);
 		}
 
 		private DelegateCommand<object> _SearchCommand;

@@ -293,10 +293,10 @@ namespace SymeVik.ViewModels
                 using (var db = App.dbFactory.Open())
                 {
                     // Filtering runs in the query, ordering in memory.
-                    var 类别 = db.Select<Dictionary>(c => c.DictionaryType == dictionaryType && c.StoreId == storeId).OrderBy(c => c.Sort);
+                    var dictionaries = db.Select<Dictionary>(c => c.DictionaryType == dictionaryType && c.StoreId == storeId).OrderBy(c => c.Sort);
                     // Replaces the collection, so the view has to be told below. On failure it
                     // becomes empty.
-                    Items = new ObservableCollection<Dictionary>(类别);
+                    Items = new ObservableCollection<Dictionary>(dictionaries);
                 }
             }
             catch

@@ -21,7 +21,7 @@ namespace SymeVik.Views {
 
         private void btnPrint_Click(object sender, RoutedEventArgs e) {
 
-            WpfPrinting wpfending = new WpfPrinting();
+            WpfPrinting wpfPrinting = new WpfPrinting();
             ObservableCollection<Model.DuePayment> items;
 
             using (IDbConnection db = App.dbFactory.Open()) {
@@ -42,9 +42,9 @@ namespace SymeVik.Views {
             }
 
             // All matching rows are printed, not just the page on screen.
-            var dataGrid = wpfending.GetDataGridWithOutPagination(reportDataGrid, items, null);
+            var dataGrid = wpfPrinting.GetDataGridWithOutPagination(reportDataGrid, items, null);
 
-            wpfending.PrintDataGrid(dataGrid,
+            wpfPrinting.PrintDataGrid(dataGrid,
                      new ReportTemplate {
                          Date = DateTime.Now,
                      },

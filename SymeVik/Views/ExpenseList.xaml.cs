@@ -85,30 +85,30 @@ namespace SymeVik.Views {
                     foreach (var item in items) {
                         // Category names are filled from the in-memory list; an id missing from it
                         // leaves Category null rather than failing.
-                        item.Category = _vm.Categories.FirstOrDefault((Dictionary d) => d.DictionaryId == item.CategoryId)?.Name;
+                        item.Category = _vm.Categories.FirstOrDefault(d => d.DictionaryId == item.CategoryId)?.Name;
                     }
 
                     // These three lists line up by index: property name, column heading and column
                     // width must stay in the same order and count.
-                    var mps = new List<string>() { "CreateDate", "Category", "Amount", "Note", "CreateBy" };
-                    var hss = new List<string>() { "Date", "Category", "Amount", "Note", "Posted By" };
-                    var cell = new List<uint>() { 40, 60, 25, 80, 15 };
+                    var properties = new List<string>() { "CreateDate", "Category", "Amount", "Note", "CreateBy" };
+                    var headers = new List<string>() { "Date", "Category", "Amount", "Note", "Posted By" };
+                    var columnWidths = new List<uint>() { 40, 60, 25, 80, 15 };
 
-                    DatasToExcelHelper.ExportDatasToExcelAsFile(items, mps, hss, cell, saveFileDialog.FileName);
+                    DatasToExcelHelper.ExportDatasToExcelAsFile(items, properties, headers, columnWidths, saveFileDialog.FileName);
 
-                    App.ToastMessage(Languages.Language.FileSavedSuccessfully, Model.MessageType.Success);
+                    App.ToastMessage(Languages.Language.FileSavedSuccessfully, MessageType.Success);
                 }
 
             } catch (Exception ex) {
                 // Any failure, including a file held open by another program, shows as a toast
                 // instead of crashing the page.
-                App.ToastMessage(ex.Message, Model.MessageType.Error);
+                App.ToastMessage(ex.Message, MessageType.Error);
             }
         }
 
         private void Print_Click(object sender, RoutedEventArgs e) {
             try {
-                var wpfending = new WpfPrinting();
+                var wpfPrinting = new WpfPrinting();
                 List<Expense> items = null;
 
                 using (IDbConnection db = App.dbFactory.Open()) {
@@ -135,15 +135,15 @@ namespace SymeVik.Views {
                     items = db.Select(mySqlExpression);
 
                     foreach (var item in items) {
-                        item.Category = _vm.Categories.FirstOrDefault((Dictionary d) => d.DictionaryId == item.CategoryId)?.Name;
+                        item.Category = _vm.Categories.FirstOrDefault(d => d.DictionaryId == item.CategoryId)?.Name;
                     }
                 }
 
                 // Builds a grid with all matched rows rather than only the current page shown on
                 // screen.
-                var dataGrid = wpfending.GetDataGridWithOutPagination(reportDataGrid, items, null);
+                var dataGrid = wpfPrinting.GetDataGridWithOutPagination(reportDataGrid, items, null);
 
-                wpfending.PrintDataGrid(dataGrid,
+                wpfPrinting.PrintDataGrid(dataGrid,
                          DataContext,
                          FindResource("headerDataTemplate") as DataTemplate,
                          FindResource("footerDataTemplate") as DataTemplate,
